@@ -1,6 +1,7 @@
 namespace HNote.Shared
 {
     using Acr.UserDialogs;
+    using FluentValidation;
     using FluentValidation.Results;
     using GalaSoft.MvvmLight.Command;
     using GalaSoft.MvvmLight.Views;

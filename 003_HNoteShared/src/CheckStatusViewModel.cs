@@ -137,7 +137,7 @@ namespace HNote.Shared
 
             // Status values are compared as ints, which keeps the filter simple enough for the
             // query to be translated.
-            var allHNotes = await checkStatusRepository.GetAll(note => (int)note.HNoteStatus == (int)HNoteStatus.Draft);
+            var allHNotes = await checkStatusRepository.GetAll(note => (int)note.HNoteStatus == (int)Status.Draft);
 
             // Sorted by the note's UTC timestamp, newest first.
             var orderedHNotes = allHNotes.OrderByDescending(status => status.HNote.UtcTimestamp);
@@ -149,7 +149,7 @@ namespace HNote.Shared
         {
             SubmittedHNotes.Clear();
 
-            var allHNotes = await checkStatusRepository.GetAll(note => (int)note.HNoteStatus == (int)HNoteStatus.Submitted);
+            var allHNotes = await checkStatusRepository.GetAll(note => (int)note.HNoteStatus == (int)Status.Submitted);
 
             var orderedHNotes = allHNotes.OrderByDescending(status => status.HNote.UtcTimestamp);
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using FluentValidation;
 using FluentValidation.Internal;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -355,11 +356,11 @@ namespace HNote.Shared
 
                     if (result)
                     {
-                        // The status is set to Sent only when the email client reports success; on
+                        // The status is set to Submitted only when the email client reports success; on
                         // failure the report stays saved with its status unchanged.
                         var hNoteStatusModel = await checkStatusRepository.Get(EncModel.HNoteId);
 
-                        hNoteStatusModel.HNoteStatus = Status.Sent;
+                        hNoteStatusModel.HNoteStatus = Status.Submitted;
 
                         await checkStatusRepository.UpdateHNoteStatusAsync(hNoteStatusModel);
                     }

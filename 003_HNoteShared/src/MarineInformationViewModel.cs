@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using FluentValidation;
 using FluentValidation.Results;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -495,7 +496,7 @@ namespace HNote.Shared
 		{
 			ValidationResult results = null;
 			// Runs only the "marineInformation" rule set of the validator.
-			results = marineInformationValidator.Validate(marineInformationHNoteModel, null, "marineInformation");
+			results = marineInformationValidator.Validate(marineInformationHNoteModel, ruleSet: "marineInformation");
 
 			if(!results.IsValid)
 			{

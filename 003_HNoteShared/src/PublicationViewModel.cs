@@ -384,7 +384,7 @@ namespace HNote.Shared
             FluentValidation.Results.ValidationResult validationResult = null;
 
             // Runs only the "publication" rule set of the validator.
-            validationResult = ValidatorExtensions.Validate(this.publicationHNoteValidator, publicationHNoteModel, null, "publication");
+            validationResult = this.publicationHNoteValidator.Validate(publicationHNoteModel, ruleSet: "publication");
             if (!validationResult.IsValid)
             {
                 StringBuilder stringBuilder = new StringBuilder();

@@ -229,11 +229,11 @@ namespace HNote.Shared
             // according to OnVessel.
             if (userDetailsModel.OnVessel)
             {
-                validationResult = ValidatorExtensions.Validate(this.userDetailsValidator, userDetailsModel, null, "common;vessel");
+                validationResult = this.userDetailsValidator.Validate(userDetailsModel, ruleSet: "common;vessel");
             }
             else
             {
-                validationResult = ValidatorExtensions.Validate(this.userDetailsValidator, userDetailsModel, null, "common;land");
+                validationResult = this.userDetailsValidator.Validate(userDetailsModel, ruleSet: "common;land");
             }
 
             if (!validationResult.IsValid)

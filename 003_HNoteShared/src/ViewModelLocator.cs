@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Views;
 using HNote.Data.Interfaces;
 using HNote.Data.Repositories;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace HNote.Shared
 {

@@ -3,7 +3,6 @@ using SQLite.Net.Attributes;
 using SQLiteNetExtensions.Attributes;
 
 using HNote.Data.Interfaces;
-using HNote.Data.SystemInterface;
 
 namespace HNote.Data.Models
 {

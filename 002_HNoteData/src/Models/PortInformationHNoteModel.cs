@@ -5,7 +5,6 @@ using SQLite.Net.Attributes;
 using SQLiteNetExtensions.Attributes;
 
 using HNote.Data.Interfaces;
-using HNote.Data.SystemInterface;
 
 
 namespace HNote.Data.Models
@@ -43,8 +42,8 @@ namespace HNote.Data.Models
         public string View { get; set; } = string.Empty;
 
         /// <summary>
-        /// No mapper registration for this type is present here, so this HNoteType has no
-        /// repository to route deletes to.
+        /// PortInformationRepository registers with the mapper under this HNoteType, so deletes
+        /// are routed to it.
         /// </summary>
         public PortInformationHNoteModel() : base()
         {

@@ -3,7 +3,6 @@ using System.Net.NetworkInformation;
 using SQLiteNetExtensions.Attributes;
 
 using HNote.Data.Interfaces;
-using HNote.Data.SystemInterface;
 
 
 namespace HNote.Data.Models

@@ -4,7 +4,6 @@ using SQLite.Net.Interop;
 using SQLiteNetExtensionsAsync.Extensions;
 using HNote.Data.Interfaces;
 using HNote.Data.Models;
-using HNote.Data.SystemInterface;
 
 
 namespace HNote.Data.Repositories
