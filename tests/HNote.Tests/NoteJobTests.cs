@@ -1,0 +1,166 @@
+using System;
+using System.IO;
+using System.Linq;
+using GalaSoft.MvvmLight.Command;
+using HNote.Data.Models;
+using HNote.Shared;
+using Xunit;
+
+namespace HNote.Tests
+{
+    /// <summary>
+    /// The note pages' jobs: create, validate, submit by e-mail, save as a draft on leaving and
+    /// edit; each through the view model that the app's start registers.
+    /// </summary>
+    public class NoteJobTests
+    {
+        private static void FillNmWeekAndObservation(NmViewModel nm, SupportingViewModel supporting)
+        {
+            nm.NmWeek = "2";
+            nm.NmYear = "2015";
+            supporting.Observation = "This is my observation";
+        }
+
+        private static void FillPosition(ObjectLocationViewModel location)
+        {
+            location.LatDegrees = "51";
+            location.LatMinutes = "01";
+            location.LatDecimal = "3833";
+            location.LongDegrees = "003";
+            location.LongMinutes = "04";
+            location.LongDecimal = "7000";
+        }
+
+        private static bool Submitted(AppHarness app, int count)
+        {
+            app.Locator.CheckStatus.GetSubmittedStatus().Wait();
+            return app.Locator.CheckStatus.SubmittedHNotes.Count == count;
+        }
+
+        /// <summary>
+        /// Submits with the mail app on, answers yes, waits for the note to be marked submitted and
+        /// gives the message the mail app was handed.
+        /// </summary>
+        private static string SubmitByEmail(AppHarness app, RelayCommand submitCommand)
+        {
+            string outbox = app.UseOutbox();
+            app.Answer("y");
+            submitCommand.Execute(null);
+
+            AppHarness.Eventually(() => Submitted(app, 1));
+            return File.ReadAllText(Assert.Single(Directory.GetFiles(outbox)));
+        }
+
+        [Fact]
+        public void ChartNoteIsValidatedThenMailedAndMarkedSubmitted()
+        {
+            using (var app = AppHarness.Launch(registered: true))
+            {
+                var chart = app.Locator.Chart;
+                chart.CreateModel();
+                chart.SubmitCommand.Execute(null);
+                Assert.Contains("'Chart Number' should not be empty.", app.Screen);
+
+                chart.Number = "123";
+                FillNmWeekAndObservation(chart.NmViewModel, chart.SupportingViewModel);
+                string message = SubmitByEmail(app, chart.SubmitCommand);
+                Assert.Contains("Chart Affected: 123\n", message);
+                Assert.Contains("Vessel: Cutter\n", message);
+            }
+        }
+
+        [Fact]
+        public void EncNoteIsSavedAsADraftOnLeavingAndEditedLater()
+        {
+            using (var app = AppHarness.Launch(registered: true))
+            {
+                var enc = app.Locator.Enc;
+                var manage = app.Locator.CheckStatus;
+                enc.CreateModel();
+                enc.EncAffected = "GB123456";
+                app.Answer("y");
+                Assert.True(enc.ShouldSaveBeforeCancel().Result);
+                enc.SaveOnCancel(true).Wait();
+
+                manage.GetDraftStatus().Wait();
+                var draft = Assert.Single(manage.DraftHNotes);
+                enc.CreateModel();
+                enc.EditModel(draft.HNoteId);
+                AppHarness.Eventually(() => enc.IsEditMode && enc.EncAffected == "GB123456");
+                enc.EncAffected = "GB999999";
+                enc.SaveOnCancel(true).Wait();
+
+                manage.GetDraftStatus().Wait();
+                Assert.Equal("GB999999", Assert.Single(manage.DraftHNotes).HNote.Affects);
+            }
+        }
+
+        [Fact]
+        public void PublicationNoteStaysADraftWhenNoMailAppCanSend()
+        {
+            using (var app = AppHarness.Launch(registered: true))
+            {
+                var publication = app.Locator.Publication;
+                publication.CreateModel();
+                publication.PublicationAffected = "NP100";
+                publication.PageNumber = "12";
+                FillNmWeekAndObservation(publication.NmViewModel, publication.SupportingViewModel);
+                app.Answer("y");
+                publication.SubmitCommand.Execute(null);
+
+                AppHarness.Eventually(() => app.Screen.Contains("No email service available"));
+                app.Locator.CheckStatus.GetDraftStatus().Wait();
+                Assert.Equal("NP100", Assert.Single(app.Locator.CheckStatus.DraftHNotes).HNote.Affects);
+                Assert.True(Submitted(app, 0));
+            }
+        }
+
+        [Fact]
+        public void PortInformationSectionsGoIntoTheMailedNote()
+        {
+            using (var app = AppHarness.Launch(registered: true))
+            {
+                var port = app.Locator.PortInformation;
+                port.CreateModel();
+                port.PortName = "Bristol";
+                port.Country = "UK";
+                FillPosition(port.ObjectLocationViewModel);
+                port.SupportingViewModel.Observation = "Dredged to 10m";
+
+                var sections = port.Sections.Select(section => section.Name).ToArray();
+                Assert.Equal(new[] { "Anchorages", "Berthing", "Supply", "Photos" }, sections);
+                port.Sections[0].NavigateToDetailsViewCommand.Execute(null);
+                Assert.Equal("AnchoragesPage", app.CurrentPageKey);
+                var anchorages = app.Locator.Anchorages;
+                anchorages.PortInformationModel = (PortInformationHNoteModel)app.LastParameter;
+                anchorages.Anchorages = "Good holding in sand";
+                anchorages.SaveAnchoragesCommand.Execute(null);
+
+                string message = SubmitByEmail(app, port.SubmitCommand);
+                Assert.Contains("Port Name: Bristol\nCountry Name: UK\n", message);
+                Assert.Contains("Anchorages: Good holding in sand\n", message);
+            }
+        }
+
+        [Fact]
+        public void MarineSightingIsMailedWithItsLocalTime()
+        {
+            using (var app = AppHarness.Launch(registered: true))
+            {
+                var marine = app.Locator.MarineInformation;
+                marine.CreateModel();
+                marine.Reporting = "Turtles";
+                marine.Species = "Leatherback";
+                marine.ConfidenceIndicator = "Certain";
+                marine.Length = "16";
+                marine.SightingTimestamp = new DateTime(1992, 4, 6, 12, 34, 0);
+                marine.UtcOffset = TimeSpan.FromHours(1);
+                FillPosition(marine.ObjectLocationViewModel);
+                marine.SupportingViewModel.Observation = "Erratic swimming";
+
+                string message = SubmitByEmail(app, marine.SubmitCommand);
+                Assert.Contains("Time sighted: 06/04/1992, 13:34 UTC +1:00\n", message);
+            }
+        }
+    }
+}
