@@ -1,5 +1,6 @@
 // Replaces the SQLiteNetExtensions package (SQLiteNetExtensions.Extensions.WriteOperations). A
 // working replacement written for this project: writes an object with its relationships.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using SQLite.Net;
@@ -20,19 +21,30 @@ namespace SQLiteNetExtensions.Extensions
 
         /// <summary>
         /// Sets the element's own foreign keys from the objects it holds and updates its row, then
-        /// points each child of its OneToMany lists at it and updates the child's row.
+        /// points each child of its OneToMany lists at it and updates the child's row. Rows that
+        /// pointed at it but are no longer in its list get their foreign key cleared.
         /// </summary>
         public static void UpdateWithChildren(this SQLiteConnection conn, object element)
         {
             Relations.SetOwnKeys(element);
             conn.Update(element);
+            object key = Relations.Key(element);
             foreach (var (property, attribute) in Relations.Of(element.GetType()).Where(r => r.Attribute is OneToManyAttribute))
             {
-                var foreignKey = Relations.ForeignKey(Relations.Target(property), element.GetType());
-                foreach (object child in Relations.Related(element, property))
+                Type childType = Relations.Target(property);
+                var foreignKey = Relations.ForeignKey(childType, element.GetType());
+                var children = Relations.Related(element, property).ToList();
+                foreach (object child in children)
                 {
-                    foreignKey.SetValue(child, Relations.Key(element));
+                    foreignKey.SetValue(child, key);
                     conn.Update(child);
+                }
+
+                var kept = children.Select(Relations.Key).ToList();
+                foreach (object row in conn.Query(childType, foreignKey.Name, key).Where(row => !kept.Contains(Relations.Key(row))))
+                {
+                    foreignKey.SetValue(row, foreignKey.PropertyType.IsValueType ? Activator.CreateInstance(foreignKey.PropertyType) : null);
+                    conn.Update(row);
                 }
             }
         }

@@ -54,22 +54,24 @@ namespace HNote.Tests
         }
 
         [Fact]
-        public async Task Update_KeepsIdWritesBothRowsAndInsertsNewPhotos()
+        public async Task Update_KeepsIdWritesBothRowsInsertsNewPhotosAndLetsRemovedOnesGo()
         {
             ChartHNoteModel note = await InsertChart();
             Guid id = note.Id;
             note.Edition = "6";
             note.Observation = "Light moved";
+            note.Photos.RemoveAt(0);
             note.Photos.Add(new PhotoModel { FileLocation = "c.jpg" });
 
             await charts.Update(note);
 
             Assert.Null(charts.StatusMessage);
             Assert.Equal(id, note.Id);
-            Assert.NotEqual(0, note.Photos[2].Id);
+            Assert.NotEqual(0, note.Photos[1].Id);
             Assert.Equal((1L, 1L, 3L, 1L), Rows());
             ChartHNoteModel stored = await charts.Get(id);
-            Assert.Equal(("6", "Light moved", 3), (stored.Edition, stored.Observation, stored.Photos.Count));
+            Assert.Equal(("6", "Light moved"), (stored.Edition, stored.Observation));
+            Assert.Equal(new[] { "b.jpg", "c.jpg" }, stored.Photos.Select(p => p.FileLocation).OrderBy(f => f));
             Assert.Equal("Light moved", (await statuses.Get(id)).HNote.Observation);
         }
 
