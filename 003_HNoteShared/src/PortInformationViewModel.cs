@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -39,11 +40,6 @@ namespace HNote.Shared
         private string country = string.Empty;
         public ObjectLocationViewModel ObjectLocationViewModel;
         public SupportingViewModel SupportingViewModel;
-
-        private readonly PortInformationDetailsModel anchoragesDetails;
-        private readonly PortInformationDetailsModel berthingDetails;
-        private readonly PortInformationDetailsModel supplyDetails;
-        private readonly PhotoDetailsModel photoDetails;
 
         private RelayCommand cancelCommand;
         private RelayCommand submitCommand;
@@ -88,11 +84,13 @@ namespace HNote.Shared
             SupportingViewModel = new SupportingViewModel();
             PhotoModel = new PhotoLocationModel();
 
-            this.anchoragesDetails = new PortInformationDetailsModel(navigationService, "Anchorages", ViewModelLocator.AnchoragesPageKey);
-            this.berthingDetails = new PortInformationDetailsModel(navigationService, "Berthing", ViewModelLocator.BerthingPageKey);
-            this.supplyDetails = new PortInformationDetailsModel(navigationService, "Supply", ViewModelLocator.SupplyPageKey);
-            this.photoDetails = new PhotoDetailsModel(navigationService, "Photos", ViewModelLocator.PhotosPageKey) { Model = PhotoModel };
-            Sections = new List<DetailsModelBase> { this.anchoragesDetails, this.berthingDetails, this.supplyDetails, this.photoDetails };
+            Sections = new List<DetailsModelBase>
+            {
+                new PortInformationDetailsModel(navigationService, "Anchorages", ViewModelLocator.AnchoragesPageKey),
+                new PortInformationDetailsModel(navigationService, "Berthing", ViewModelLocator.BerthingPageKey),
+                new PortInformationDetailsModel(navigationService, "Supply", ViewModelLocator.SupplyPageKey),
+                new PhotoDetailsModel(navigationService, "Photos", ViewModelLocator.PhotosPageKey) { Model = PhotoModel }
+            };
         }
 
         /// <summary>
@@ -130,9 +128,10 @@ namespace HNote.Shared
                     Country = PortInformationModel.Country;
 
                     // The section pages write straight into this model.
-                    this.anchoragesDetails.PortInformationModel = PortInformationModel;
-                    this.berthingDetails.PortInformationModel = PortInformationModel;
-                    this.supplyDetails.PortInformationModel = PortInformationModel;
+                    foreach (var section in Sections.OfType<PortInformationDetailsModel>())
+                    {
+                        section.PortInformationModel = PortInformationModel;
+                    }
 
                     this.existingPhotos = new Dictionary<string, int>();
                     PhotoModel.PhotoFileLocations.Clear();

@@ -20,8 +20,7 @@ namespace SQLiteNetExtensions.Extensions
         /// </summary>
         public static T GetWithChildren<T>(this SQLiteConnection conn, object pk, bool recursive = false) where T : class
         {
-            return FindWithChildren<T>(conn, pk, recursive) ?? throw new InvalidOperationException(
-                string.Format("No {0} row has the key {1}.", typeof(T).Name, pk));
+            return WithChildren(conn, conn.Get<T>(pk), recursive);
         }
 
         /// <summary>

@@ -151,4 +151,12 @@ namespace HNote.Tests
             Console.SetIn(new StreamReader(Console.OpenStandardInput()));
         }
     }
+
+    /// <summary>
+    /// The platform's folder outside the app, for tests that make a FileHandler of their own.
+    /// </summary>
+    internal class ExternalStorage : IExternalFolderLocation
+    {
+        public string ExternalFolder { get; set; }
+    }
 }

@@ -151,10 +151,5 @@ namespace HNote.Tests
                 Environment.SetEnvironmentVariable(name, null);
             }
         }
-
-        class ExternalStorage : IExternalFolderLocation
-        {
-            public string ExternalFolder { get; set; }
-        }
     }
 }

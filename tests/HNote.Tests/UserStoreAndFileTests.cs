@@ -84,13 +84,5 @@ namespace HNote.Tests
                 Directory.Delete(work, true);
             }
         }
-
-        /// <summary>
-        /// The platform's folder outside the app.
-        /// </summary>
-        class ExternalStorage : IExternalFolderLocation
-        {
-            public string ExternalFolder { get; set; }
-        }
     }
 }
