@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Command;
 using HNote.Data.Models;
 using HNote.Shared;
@@ -70,7 +71,7 @@ namespace HNote.Tests
         }
 
         [Fact]
-        public void EncNoteIsSavedAsADraftOnLeavingAndEditedLater()
+        public async Task EncNoteIsSavedAsADraftOnLeavingAndEditedLater()
         {
             using (var app = AppHarness.Launch(registered: true))
             {
@@ -79,24 +80,24 @@ namespace HNote.Tests
                 enc.CreateModel();
                 enc.EncAffected = "GB123456";
                 app.Answer("y");
-                Assert.True(enc.ShouldSaveBeforeCancel().Result);
-                enc.SaveOnCancel(true).Wait();
+                Assert.True(await enc.ShouldSaveBeforeCancel());
+                await enc.SaveOnCancel(true);
 
-                manage.GetDraftStatus().Wait();
+                await manage.GetDraftStatus();
                 var draft = Assert.Single(manage.DraftHNotes);
                 enc.CreateModel();
                 enc.EditModel(draft.HNoteId);
                 AppHarness.Eventually(() => enc.IsEditMode && enc.EncAffected == "GB123456");
                 enc.EncAffected = "GB999999";
-                enc.SaveOnCancel(true).Wait();
+                await enc.SaveOnCancel(true);
 
-                manage.GetDraftStatus().Wait();
+                await manage.GetDraftStatus();
                 Assert.Equal("GB999999", Assert.Single(manage.DraftHNotes).HNote.Affects);
             }
         }
 
         [Fact]
-        public void PublicationNoteStaysADraftWhenNoMailAppCanSend()
+        public async Task PublicationNoteStaysADraftWhenNoMailAppCanSend()
         {
             using (var app = AppHarness.Launch(registered: true))
             {
@@ -109,7 +110,7 @@ namespace HNote.Tests
                 publication.SubmitCommand.Execute(null);
 
                 AppHarness.Eventually(() => app.Screen.Contains("No email service available"));
-                app.Locator.CheckStatus.GetDraftStatus().Wait();
+                await app.Locator.CheckStatus.GetDraftStatus();
                 Assert.Equal("NP100", Assert.Single(app.Locator.CheckStatus.DraftHNotes).HNote.Affects);
                 Assert.True(Submitted(app, 0));
             }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using HNote.Data;
@@ -14,7 +15,7 @@ namespace HNote.Tests
     public class PhotoAndManageTests
     {
         [Fact]
-        public void PhotosArePickedTakenShownDeletedCappedAndStoredWithTheNote()
+        public async Task PhotosArePickedTakenShownDeletedCappedAndStoredWithTheNote()
         {
             using (var app = AppHarness.Launch(registered: true))
             {
@@ -53,10 +54,10 @@ namespace HNote.Tests
                 photos.CalculateTotalFileSizeUsage();
                 Assert.Equal("Using: 4.00MB out of 8MB", photos.MegUsedText);
                 app.Answer("y");
-                Assert.True(photos.ShouldSaveBeforeCancel().Result);
+                Assert.True(await photos.ShouldSaveBeforeCancel());
                 Assert.Equal(new[] { picked }, chart.PhotoModel.PhotoFileLocations);
 
-                chart.SaveOnCancel(true).Wait();
+                await chart.SaveOnCancel(true);
                 string stored = Assert.Single(chart.ChartModel.Photos).FileLocation;
                 Assert.StartsWith(Path.Combine("hnote", chart.ChartModel.Id.ToString()), stored);
                 Assert.Equal("pier", File.ReadAllText(SimpleIoc.Default.GetInstance<IPhotoStorage>().RetrievePhoto(stored)));
@@ -65,7 +66,7 @@ namespace HNote.Tests
         }
 
         [Fact]
-        public void ManagePageListsDraftsNewestFirstAndOpensOrDeletesThem()
+        public async Task ManagePageListsDraftsNewestFirstAndOpensOrDeletesThem()
         {
             using (var app = AppHarness.Launch(registered: true))
             {
@@ -84,7 +85,7 @@ namespace HNote.Tests
 
                 manage.DeleteDraftHNoteCommand.Execute(manage.DraftHNotes[1]);
                 AppHarness.Eventually(() => manage.DraftHNotes.Count == 1);
-                manage.GetDraftStatus().Wait();
+                await manage.GetDraftStatus();
                 Assert.Equal(newest.Id, Assert.Single(manage.DraftHNotes).Id);
             }
         }
