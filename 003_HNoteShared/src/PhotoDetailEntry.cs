@@ -1,3 +1,4 @@
+using System.IO;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 
@@ -16,6 +17,7 @@ namespace HNote.Shared
         public PhotoDetailEntry(string imageViewLocation)
         {
             ImageViewLocation = imageViewLocation;
+            filesize = File.Exists(imageViewLocation) ? new FileInfo(imageViewLocation).Length : 0;
         }
 
         public string ImageViewLocation { get; set; }

@@ -61,12 +61,19 @@ namespace HNote.Shared
             this.ShowBackArrow = true;
             this.ChosenPhotos = new ObservableCollection<PhotoDetailEntry>();
 
-            // Deletion requests come in as messages rather than as a command on this model.
+            // Deletion and full-screen requests come in as messages rather than as commands on
+            // this model.
             Messenger.Default.Register<DeletePhotoPubSub>(
                 this,
                 action =>
                     {
                         this.OnDeletePhoto(action);
+                    });
+            Messenger.Default.Register<ShowPhotoPubSub>(
+                this,
+                action =>
+                    {
+                        this.navigationService.NavigateTo(ViewModelLocator.PhotoFullScreenPagePageKey, action.PhotoLocation);
                     });
 
             this.PhotosSelected = this.ChosenPhotos.Any();
@@ -201,12 +208,7 @@ namespace HNote.Shared
             }
 
             this.PhotosSelected = this.ChosenPhotos.Any();
-            // Usage is only recalculated here when the list is empty, which resets the display to
-            // zero.
-            if (!this.PhotosSelected)
-            {
-                this.CalculateTotalFileSizeUsage();
-            }
+            this.CalculateTotalFileSizeUsage();
         }
 
         bool isSaving;
@@ -263,6 +265,7 @@ namespace HNote.Shared
                 mediaFile.Dispose();
                 this.ChosenPhotos.Add(new PhotoDetailEntry(currentLocation));
                 this.PhotosSelected = this.ChosenPhotos.Any();
+                this.CalculateTotalFileSizeUsage();
             }
             else
             {
@@ -294,6 +297,7 @@ namespace HNote.Shared
                 mediaFile.Dispose();
                 this.ChosenPhotos.Add(new PhotoDetailEntry(currentLocation));
                 this.PhotosSelected = this.ChosenPhotos.Any();
+                this.CalculateTotalFileSizeUsage();
             }
             else
             {
@@ -303,7 +307,6 @@ namespace HNote.Shared
 
         public void CalculateTotalFileSizeUsage()
         {
-            // Sums each entry's filesize field, so the result is only as current as those values.
             this.FilesizeUsed = this.ChosenPhotos.Sum(c => c.filesize);
         }
 

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Command;
 using HNote.Data.Models;
 using HNote.Shared;
+using HNote.Shared.Models;
 using Xunit;
 
 namespace HNote.Tests
@@ -15,7 +16,7 @@ namespace HNote.Tests
     /// </summary>
     public class NoteJobTests
     {
-        private static void FillNmWeekAndObservation(NmViewModel nm, SupportingViewModel supporting)
+        internal static void FillNmWeekAndObservation(NmViewModel nm, SupportingViewModel supporting)
         {
             nm.NmWeek = "2";
             nm.NmYear = "2015";
@@ -39,34 +40,73 @@ namespace HNote.Tests
         }
 
         /// <summary>
-        /// Submits with the mail app on, answers yes, waits for the note to be marked submitted and
-        /// gives the message the mail app was handed.
+        /// Submits with the mail app on, answers yes, waits for the one note to be stored as
+        /// submitted with the given Affects and gives the message the mail app was handed.
         /// </summary>
-        private static string SubmitByEmail(AppHarness app, RelayCommand submitCommand)
+        internal static string SubmitByEmail(AppHarness app, RelayCommand submitCommand, string affects)
         {
             string outbox = app.UseOutbox();
             app.Answer("y");
             submitCommand.Execute(null);
 
             AppHarness.Eventually(() => Submitted(app, 1));
+            Assert.Equal(affects, app.Locator.CheckStatus.SubmittedHNotes[0].HNote.Affects);
             return File.ReadAllText(Assert.Single(Directory.GetFiles(outbox)));
         }
 
         [Fact]
-        public void ChartNoteIsValidatedThenMailedAndMarkedSubmitted()
+        public async Task ChartNoteStaysADraftWithoutAMailAppAndIsMailedOnceEdited()
         {
             using (var app = AppHarness.Launch(registered: true))
             {
                 var chart = app.Locator.Chart;
                 chart.CreateModel();
-                chart.SubmitCommand.Execute(null);
-                Assert.Contains("'Chart Number' should not be empty.", app.Screen);
-
+                chart.Prefix = "X";
                 chart.Number = "123";
+                chart.Suffix = "Y";
+                chart.Edition = "4";
                 FillNmWeekAndObservation(chart.NmViewModel, chart.SupportingViewModel);
-                string message = SubmitByEmail(app, chart.SubmitCommand);
-                Assert.Contains("Chart Affected: 123\n", message);
+                FillPosition(chart.ObjectLocationViewModel);
+                app.Answer("y");
+                chart.SubmitCommand.Execute(null);
+
+                AppHarness.Eventually(() => app.Screen.Contains("No email service available"));
+                await app.Locator.CheckStatus.GetDraftStatus();
+                var draft = Assert.Single(app.Locator.CheckStatus.DraftHNotes);
+                Assert.True(Submitted(app, 0));
+
+                chart.EditModel(draft.HNoteId);
+                AppHarness.Eventually(() => chart.IsEditMode);
+                string message = SubmitByEmail(app, chart.SubmitCommand, "X,123,Y");
+                Assert.Contains("Person Name: Ann Mariner\n", message);
                 Assert.Contains("Vessel: Cutter\n", message);
+                Assert.Contains("Chart Affected: X123Y\nEdition: 4\n", message);
+                await app.Locator.CheckStatus.GetDraftStatus();
+                Assert.Empty(app.Locator.CheckStatus.DraftHNotes);
+            }
+        }
+
+        [Fact]
+        public void EncAndPublicationNotesAreMailedAndStored()
+        {
+            using (var app = AppHarness.Launch(registered: true))
+            {
+                var enc = app.Locator.Enc;
+                enc.CreateModel();
+                enc.EncAffected = "GB123456";
+                FillNmWeekAndObservation(enc.NmViewModel, enc.SupportingViewModel);
+                Assert.Contains("ENC Affected: GB123456\n", SubmitByEmail(app, enc.SubmitCommand, "GB123456"));
+            }
+
+            using (var app = AppHarness.Launch(registered: true))
+            {
+                var publication = app.Locator.Publication;
+                publication.CreateModel();
+                publication.PublicationAffected = "NP100";
+                publication.PageNumber = "12";
+                FillNmWeekAndObservation(publication.NmViewModel, publication.SupportingViewModel);
+                string message = SubmitByEmail(app, publication.SubmitCommand, "NP100");
+                Assert.Contains("Publication Affected: NP100\nPage Affected: 12\n", message);
             }
         }
 
@@ -79,8 +119,16 @@ namespace HNote.Tests
                 var manage = app.Locator.CheckStatus;
                 enc.CreateModel();
                 enc.EncAffected = "GB123456";
-                app.Answer("y");
+                enc.OpenPhotoCommand.Execute(null);
+                var photos = app.Locator.Photos;
+                photos.Model = (PhotoLocationModel)app.LastParameter;
+                photos.AlignPhoto();
+                photos.TakePhotoCommand.Execute(null);
+                AppHarness.Eventually(() => photos.ChosenPhotos.Count == 1);
+                app.Answer("y", "y");
+                Assert.True(await photos.ShouldSaveBeforeCancel());
                 Assert.True(await enc.ShouldSaveBeforeCancel());
+                Assert.Contains("Would you like to save the H-Note?", app.Screen);
                 await enc.SaveOnCancel(true);
 
                 await manage.GetDraftStatus();
@@ -88,6 +136,7 @@ namespace HNote.Tests
                 enc.CreateModel();
                 enc.EditModel(draft.HNoteId);
                 AppHarness.Eventually(() => enc.IsEditMode && enc.EncAffected == "GB123456");
+                Assert.True(File.Exists(Assert.Single(enc.PhotoModel.PhotoFileLocations)));
                 enc.EncAffected = "GB999999";
                 await enc.SaveOnCancel(true);
 
@@ -97,21 +146,29 @@ namespace HNote.Tests
         }
 
         [Fact]
-        public async Task PublicationNoteStaysADraftWhenNoMailAppCanSend()
+        public async Task InvalidNotesToastTheirMessagesAndStoreNothing()
         {
             using (var app = AppHarness.Launch(registered: true))
             {
-                var publication = app.Locator.Publication;
-                publication.CreateModel();
-                publication.PublicationAffected = "NP100";
-                publication.PageNumber = "12";
-                FillNmWeekAndObservation(publication.NmViewModel, publication.SupportingViewModel);
-                app.Answer("y");
-                publication.SubmitCommand.Execute(null);
+                var locator = app.Locator;
+                locator.Chart.CreateModel();
+                locator.Chart.SubmitCommand.Execute(null);
+                locator.Enc.CreateModel();
+                locator.Enc.SubmitCommand.Execute(null);
+                locator.Publication.CreateModel();
+                locator.Publication.SubmitCommand.Execute(null);
+                locator.PortInformation.CreateModel();
+                locator.PortInformation.SubmitCommand.Execute(null);
+                locator.MarineInformation.CreateModel();
+                locator.MarineInformation.SubmitCommand.Execute(null);
 
-                AppHarness.Eventually(() => app.Screen.Contains("No email service available"));
-                await app.Locator.CheckStatus.GetDraftStatus();
-                Assert.Equal("NP100", Assert.Single(app.Locator.CheckStatus.DraftHNotes).HNote.Affects);
+                Assert.Contains("Validation Errors:\n\n'Chart Number' should not be empty.", app.Screen);
+                Assert.Contains("'ENC' should not be empty.", app.Screen);
+                Assert.Contains("'Publication' should not be empty.", app.Screen);
+                Assert.Contains("'Port Name' should not be empty.", app.Screen);
+                Assert.Contains("'Species' should not be empty.", app.Screen);
+                await locator.CheckStatus.GetDraftStatus();
+                Assert.Empty(locator.CheckStatus.DraftHNotes);
                 Assert.True(Submitted(app, 0));
             }
         }
@@ -137,7 +194,7 @@ namespace HNote.Tests
                 anchorages.Anchorages = "Good holding in sand";
                 anchorages.SaveAnchoragesCommand.Execute(null);
 
-                string message = SubmitByEmail(app, port.SubmitCommand);
+                string message = SubmitByEmail(app, port.SubmitCommand, "Bristol");
                 Assert.Contains("Port Name: Bristol\nCountry Name: UK\n", message);
                 Assert.Contains("Anchorages: Good holding in sand\n", message);
             }
@@ -159,7 +216,7 @@ namespace HNote.Tests
                 FillPosition(marine.ObjectLocationViewModel);
                 marine.SupportingViewModel.Observation = "Erratic swimming";
 
-                string message = SubmitByEmail(app, marine.SubmitCommand);
+                string message = SubmitByEmail(app, marine.SubmitCommand, "Leatherback");
                 Assert.Contains("Time sighted: 06/04/1992, 13:34 UTC +1:00\n", message);
             }
         }

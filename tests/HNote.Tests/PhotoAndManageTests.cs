@@ -1,8 +1,10 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using GalaSoft.MvvmLight.Ioc;
-using GalaSoft.MvvmLight.Messaging;
 using HNote.Data;
+using HNote.Data.Interfaces;
 using HNote.Shared;
 using HNote.Shared.Models;
 using Xunit;
@@ -15,58 +17,53 @@ namespace HNote.Tests
     public class PhotoAndManageTests
     {
         [Fact]
-        public async Task PhotosArePickedTakenShownDeletedCappedAndStoredWithTheNote()
+        public void PhotosAreCappedAtEightMegabytesShownFullScreenAndStoredWithTheSubmittedNote()
         {
             using (var app = AppHarness.Launch(registered: true))
             {
                 var chart = app.Locator.Chart;
                 chart.CreateModel();
+                chart.Number = "123";
+                NoteJobTests.FillNmWeekAndObservation(chart.NmViewModel, chart.SupportingViewModel);
                 chart.OpenPhotoCommand.Execute(null);
                 var photos = app.Locator.Photos;
                 photos.Model = (PhotoLocationModel)app.LastParameter;
                 photos.AlignPhoto();
 
                 string picture = Path.Combine(app.Folder, "pier.jpg");
-                File.WriteAllText(picture, "pier");
-                app.Answer(picture);
+                File.WriteAllBytes(picture, new byte[5 * 1024 * 1024]);
+                app.Answer(picture, picture);
                 photos.GalleryCommand.Execute(null);
                 AppHarness.Eventually(() => photos.ChosenPhotos.Count == 1);
-                photos.TakePhotoCommand.Execute(null);
+                photos.GalleryCommand.Execute(null);
                 AppHarness.Eventually(() => photos.ChosenPhotos.Count == 2);
-                string picked = photos.ChosenPhotos[0].ImageViewLocation;
-
-                string shown = null;
-                Messenger.Default.Register<ShowPhotoPubSub>(this, message => shown = message.PhotoLocation);
-                photos.ChosenPhotos[0].ImageClickCommand.Execute(null);
-                Assert.Equal(picked, shown);
+                Assert.Equal("Using: 10.00MB out of 8MB", photos.MegUsedText);
+                photos.SavePhotosCommand.Execute(null);
+                Assert.Contains("Maximum filesize exceeded, please remove some photos", app.Screen);
+                Assert.Equal("PhotosPage", app.CurrentPageKey);
 
                 app.Answer("y");
                 photos.ChosenPhotos[1].DeleteCommand.Execute(null);
                 AppHarness.Eventually(() => photos.ChosenPhotos.Count == 1);
-
-                photos.ChosenPhotos[0].filesize = 9 * 1024 * 1024;
-                photos.CalculateTotalFileSizeUsage();
+                string kept = photos.ChosenPhotos[0].ImageViewLocation;
+                photos.ChosenPhotos[0].ImageClickCommand.Execute(null);
+                Assert.Equal("PhotoFullScreenPage", app.CurrentPageKey);
+                Assert.Equal(kept, app.LastParameter);
+                app.GoBack();
                 photos.SavePhotosCommand.Execute(null);
-                Assert.Contains("Maximum filesize exceeded, please remove some photos", app.Screen);
-                Assert.Empty(chart.PhotoModel.PhotoFileLocations);
+                Assert.Equal(new[] { kept }, chart.PhotoModel.PhotoFileLocations);
 
-                photos.ChosenPhotos[0].filesize = 4 * 1024 * 1024;
-                photos.CalculateTotalFileSizeUsage();
-                Assert.Equal("Using: 4.00MB out of 8MB", photos.MegUsedText);
-                app.Answer("y");
-                Assert.True(await photos.ShouldSaveBeforeCancel());
-                Assert.Equal(new[] { picked }, chart.PhotoModel.PhotoFileLocations);
-
-                await chart.SaveOnCancel(true);
+                string message = NoteJobTests.SubmitByEmail(app, chart.SubmitCommand, ",123,");
                 string stored = Assert.Single(chart.ChartModel.Photos).FileLocation;
                 Assert.StartsWith(Path.Combine("hnote", chart.ChartModel.Id.ToString()), stored);
-                Assert.Equal("pier", File.ReadAllText(SimpleIoc.Default.GetInstance<IPhotoStorage>().RetrievePhoto(stored)));
-                Assert.False(File.Exists(picked));
+                Assert.Equal(5 * 1024 * 1024, new FileInfo(SimpleIoc.Default.GetInstance<IPhotoStorage>().RetrievePhoto(stored)).Length);
+                Assert.Empty(Directory.GetFiles(Path.GetDirectoryName(kept)));
+                Assert.Contains(Path.GetFileName(stored), message);
             }
         }
 
         [Fact]
-        public async Task ManagePageListsDraftsNewestFirstAndOpensOrDeletesThem()
+        public async Task ManagePageListsNotesNewestFirstAndOpensOrDeletesThem()
         {
             using (var app = AppHarness.Launch(registered: true))
             {
@@ -76,17 +73,30 @@ namespace HNote.Tests
                 AppHarness.Eventually(() => manage.GetDraftStatus().Wait(1000) && manage.DraftHNotes.Count == 1);
                 backdoor.CreateEncHNote("GB123456");
                 AppHarness.Eventually(() => manage.GetDraftStatus().Wait(1000) && manage.DraftHNotes.Count == 2);
-                var newest = manage.DraftHNotes[0];
-                Assert.Equal("EncHNoteModel", newest.HNote.HNoteType);
+                backdoor.CreatePublicationHNote("NP100", "12");
+                AppHarness.Eventually(() => manage.GetDraftStatus().Wait(1000) && manage.DraftHNotes.Count == 3);
+                var statuses = SimpleIoc.Default.GetInstance<ICheckStatusRepository>();
+                foreach (var status in manage.DraftHNotes.Where(s => s.HNote.HNoteType != "EncHNoteModel"))
+                {
+                    status.HNoteStatus = Status.Submitted;
+                    await statuses.UpdateHNoteStatusAsync(status);
+                }
 
-                manage.EditHNoteCommand.Execute(newest);
-                Assert.Equal("EncPage", app.CurrentPageKey);
-                Assert.Equal(newest.HNoteId, ((HNoteNavigationParameter)app.LastParameter).Id);
-
-                manage.DeleteDraftHNoteCommand.Execute(manage.DraftHNotes[1]);
-                AppHarness.Eventually(() => manage.DraftHNotes.Count == 1);
                 await manage.GetDraftStatus();
-                Assert.Equal(newest.Id, Assert.Single(manage.DraftHNotes).Id);
+                await manage.GetSubmittedStatus();
+                var draft = Assert.Single(manage.DraftHNotes);
+                Assert.Equal(new[] { "NP100", "X,123,Y" }, manage.SubmittedHNotes.Select(s => s.HNote.Affects));
+
+                manage.EditHNoteCommand.Execute(draft);
+                Assert.Equal("EncPage", app.CurrentPageKey);
+                Assert.Equal(draft.HNoteId, ((HNoteNavigationParameter)app.LastParameter).Id);
+
+                var chart = manage.SubmittedHNotes[1];
+                manage.DeleteDraftHNoteCommand.Execute(draft);
+                manage.DeleteSubmittedHNoteCommand.Execute(chart);
+                AppHarness.Eventually(() => manage.DraftHNotes.Count == 0 && manage.SubmittedHNotes.Count == 1);
+                Assert.Null(await SimpleIoc.Default.GetInstance<IChartRepository>().Get(chart.HNoteId));
+                Assert.Equal(new[] { "NP100" }, (await statuses.GetAll()).Select(s => s.HNote.Affects));
             }
         }
     }
