@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -75,6 +74,7 @@ namespace HNote.Tests
                 AppHarness.Eventually(() => manage.GetDraftStatus().Wait(1000) && manage.DraftHNotes.Count == 2);
                 backdoor.CreatePublicationHNote("NP100", "12");
                 AppHarness.Eventually(() => manage.GetDraftStatus().Wait(1000) && manage.DraftHNotes.Count == 3);
+                Assert.Equal(new[] { "NP100", "GB123456", "X,123,Y" }, manage.DraftHNotes.Select(s => s.HNote.Affects));
                 var statuses = SimpleIoc.Default.GetInstance<ICheckStatusRepository>();
                 foreach (var status in manage.DraftHNotes.Where(s => s.HNote.HNoteType != "EncHNoteModel"))
                 {
