@@ -227,7 +227,7 @@ namespace HNote.Shared
                 DateTime localDateTime = marineInformationHNoteModel.SightingTimestamp.Add(utcOffset);
                 // For an offset of +1h this gives "+1:00"; a zero hour part prints as "0" because
                 // of the third format section.
-                var formattedOffset = string.Format("{0}:{1}", utcOffset.Hours.ToString("+#;-#;0"), utcOffset.Minutes.ToString("D2"));
+                var formattedOffset = string.Format("{0}:{1}", utcOffset.Hours.ToString("+#;-#;0"), Math.Abs(utcOffset.Minutes).ToString("D2"));
                 // For example, 12:34 with a +1h offset gives "13:34 UTC +1:00", so the line reads
                 // "06/04/1992, 13:34 UTC +1:00".
                 var timeOfSighting = string.Format("{0} UTC {1}", localDateTime.ToString("HH:mm"), formattedOffset); 

@@ -212,12 +212,12 @@ namespace HNote.Tests
                 marine.ConfidenceIndicator = "Certain";
                 marine.Length = "16";
                 marine.SightingTimestamp = new DateTime(1992, 4, 6, 12, 34, 0);
-                marine.UtcOffset = TimeSpan.FromHours(1);
+                marine.UtcOffset = new TimeSpan(-3, -30, 0);
                 FillPosition(marine.ObjectLocationViewModel);
                 marine.SupportingViewModel.Observation = "Erratic swimming";
 
                 string message = SubmitByEmail(app, marine.SubmitCommand, "Leatherback");
-                Assert.Contains("Time sighted: 06/04/1992, 13:34 UTC +1:00\n", message);
+                Assert.Contains("Time sighted: 06/04/1992, 09:04 UTC -3:30\n", message);
             }
         }
     }
