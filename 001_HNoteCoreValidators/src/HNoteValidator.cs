@@ -42,7 +42,8 @@ namespace HNote.Core.Validators
                 return false;
             }
 
-            return Int32.Parse(model.NmWeek) >= 1 && Int32.Parse(model.NmWeek) <= 53 && Int32.Parse(model.NmYear) >= 1700;
+            int week, year;
+            return Int32.TryParse(model.NmWeek, out week) && Int32.TryParse(model.NmYear, out year) && week >= 1 && week <= 53 && year >= 1700;
         }
 
         /// <summary>
@@ -96,7 +97,9 @@ namespace HNote.Core.Validators
                 return false;
             }
 
-            return Int32.Parse(degrees) <= maxDegrees && Int32.Parse(minutes) <= 59;
+            int degreesValue, minutesValue;
+            return Int32.TryParse(degrees, out degreesValue) && Int32.TryParse(minutes, out minutesValue) && degreesValue >= 0 && minutesValue >= 0
+                && minutesValue <= 59 && (degreesValue < maxDegrees || (degreesValue == maxDegrees && minutesValue == 0));
         }
     }
 }

@@ -15,8 +15,6 @@ namespace HNote.Core.Validators
 
                 //errors are displayed in the order of this validation
                 RuleFor(hnote => hnote.Affects).NotEmpty().WithMessage("'Species' should not be empty.");
-                // LengthValidation rejects only non-numbers and zero; the upper limit in this
-                // message is not checked there.
                 RuleFor(hnote => hnote).Must(LengthValidation).WithMessage("'Length' should be between 1 and 9999.");
                 RuleFor(hnote => hnote.ConfidenceIndicator).NotEqual("Select").WithMessage("'Confidence' cannot be the default option.");
                 // An unset date arrives as DateTime.MinValue.
@@ -58,15 +56,14 @@ namespace HNote.Core.Validators
         private bool BearingValidation(MarineInformationHNoteModel model)
         {
             //bearing can be empty
-            if (model.BearingFromVessel == string.Empty)
+            if (string.IsNullOrEmpty(model.BearingFromVessel))
             {
                 return true;
             }
 
             int i;
-            // A failed parse leaves i at 0, so non-numeric text passes the bearing rule.
-            Int32.TryParse(model.BearingFromVessel, out i);
-            if (i > 360) //user should not be able to get <0
+            // Non-numeric text and numbers outside 0 to 360 fail.
+            if (!Int32.TryParse(model.BearingFromVessel, out i) || i < 0 || i > 360)
             {
                 return false;
             }
@@ -76,12 +73,12 @@ namespace HNote.Core.Validators
         private bool LengthValidation(MarineInformationHNoteModel model)
         {
             int i;
-            // Empty or non-numeric text fails; negative numbers pass.
+            // Empty or non-numeric text fails, and so does a number outside 1 to 9999.
             if (!Int32.TryParse(model.Length, out i))
             {
                 return false;
             }
-            if (i == 0)
+            if (i < 1 || i > 9999)
             {
                 return false;
             }
@@ -100,7 +97,9 @@ namespace HNote.Core.Validators
                 return false;
             }
 
-            if (Int32.Parse(model.LatDegrees) > 90 || Int32.Parse(model.LatMinutes) > 59)
+            int degrees, minutes;
+            if (!Int32.TryParse(model.LatDegrees, out degrees) || !Int32.TryParse(model.LatMinutes, out minutes)
+                || degrees < 0 || degrees > 90 || minutes < 0 || minutes > 59 || (degrees == 90 && minutes > 0))
             {
                 //outside of bounds
                 return false;
@@ -121,7 +120,9 @@ namespace HNote.Core.Validators
                 return false;
             }
 
-            if (Int32.Parse(model.LongDegrees) > 180 || Int32.Parse(model.LongMinutes) > 59)
+            int degrees, minutes;
+            if (!Int32.TryParse(model.LongDegrees, out degrees) || !Int32.TryParse(model.LongMinutes, out minutes)
+                || degrees < 0 || degrees > 180 || minutes < 0 || minutes > 59 || (degrees == 180 && minutes > 0))
             {
                 //outside of bounds
                 return false;

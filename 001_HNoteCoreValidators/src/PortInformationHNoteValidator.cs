@@ -44,7 +44,9 @@ namespace HNote.Core.Validators
                 return false;
             }
 
-            if (Int32.Parse(model.LatDegrees) > 90 || Int32.Parse(model.LatMinutes) > 59)
+            int degrees, minutes;
+            if (!Int32.TryParse(model.LatDegrees, out degrees) || !Int32.TryParse(model.LatMinutes, out minutes)
+                || degrees < 0 || degrees > 90 || minutes < 0 || minutes > 59 || (degrees == 90 && minutes > 0))
             {
                 return false;
             }
@@ -67,7 +69,9 @@ namespace HNote.Core.Validators
                 return false;
             }
 
-            if (Int32.Parse(model.LongDegrees) > 180 || Int32.Parse(model.LongMinutes) > 59)
+            int degrees, minutes;
+            if (!Int32.TryParse(model.LongDegrees, out degrees) || !Int32.TryParse(model.LongMinutes, out minutes)
+                || degrees < 0 || degrees > 180 || minutes < 0 || minutes > 59 || (degrees == 180 && minutes > 0))
             {
                 return false;
             }

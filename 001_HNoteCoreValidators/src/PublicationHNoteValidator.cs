@@ -56,10 +56,9 @@ namespace HNote.Core.Validators
             }
 
             //must be max 53, min 1; Year must be >= 1700
-            if (Int32.Parse(model.NmWeek) < 1 || Int32.Parse(model.NmWeek) > 53 || Int32.Parse(model.NmYear) < 1700)
+            int week, year;
+            if (!Int32.TryParse(model.NmWeek, out week) || !Int32.TryParse(model.NmYear, out year) || week < 1 || week > 53 || year < 1700)
             {
-                // Int32.Parse throws on non-numeric text such as "1a"; only emptiness and the year
-                // length are checked before parsing.
                 return false;
             }
 
@@ -86,7 +85,8 @@ namespace HNote.Core.Validators
             }
 
             //must be max 53, min 1; Year must be >= 1700
-            if (Int32.Parse(model.NmWeek) < 1 || Int32.Parse(model.NmWeek) > 53 || Int32.Parse(model.NmYear) < 1700)
+            int week, year;
+            if (!Int32.TryParse(model.NmWeek, out week) || !Int32.TryParse(model.NmYear, out year) || week < 1 || week > 53 || year < 1700)
             {
                 return true; //deal with this with the other rule
             }
@@ -138,14 +138,14 @@ namespace HNote.Core.Validators
             // decimal part needs at least two.
             if (model.LatDegrees.Length != 2 || model.LatMinutes.Length != 2 || model.LatDecimal.Length < 2) //2 decimal places required
             {
-                // Bounds are checked only on the upper side; 90 degrees with 59 minutes still
-                // passes.
                 return false;
             }
 
             //assume from now that the user wants to validate
             //but need to check if valid
-            if (Int32.Parse(model.LatDegrees) > 90 || Int32.Parse(model.LatMinutes) > 59)
+            int degrees, minutes;
+            if (!Int32.TryParse(model.LatDegrees, out degrees) || !Int32.TryParse(model.LatMinutes, out minutes)
+                || degrees < 0 || degrees > 90 || minutes < 0 || minutes > 59 || (degrees == 90 && minutes > 0))
             {
                 //outside of bounds
                 return false;
@@ -179,7 +179,9 @@ namespace HNote.Core.Validators
 
             //assume from now that the user wants to validate
             //but need to check if valid
-            if (Int32.Parse(model.LongDegrees) > 180 || Int32.Parse(model.LongMinutes) > 59)
+            int degrees, minutes;
+            if (!Int32.TryParse(model.LongDegrees, out degrees) || !Int32.TryParse(model.LongMinutes, out minutes)
+                || degrees < 0 || degrees > 180 || minutes < 0 || minutes > 59 || (degrees == 180 && minutes > 0))
             {
                 //outside of bounds
                 return false;

@@ -80,10 +80,17 @@ namespace HNote.Tests
             week53.NmWeek = "53";
             var shortYear = Sample(new EncHNoteModel { Affects = "GB123456" });
             shortYear.NmYear = "201";
+            var letterWeek = Sample(new EncHNoteModel { Affects = "GB123456" });
+            letterWeek.NmWeek = "1a";
+            var longWeek = Sample(new PublicationHNoteModel { Affects = "NP100" });
+            longWeek.NmWeek = "99999999999";
+            var format = new[] { "'NM Week and NM Year' must be a valid format (Week: 1 - 53, Year: 1700 - " + current.Year + ")" };
 
             Assert.Equal(new[] { "'NM Week and NM Year' cannot be in the future, current week is: " + current.Week + " " + current.Year }, Messages(validator, future, "enc"));
             Assert.Empty(Messages(validator, week53, "enc"));
-            Assert.Equal(new[] { "'NM Week and NM Year' must be a valid format (Week: 1 - 53, Year: 1700 - " + current.Year + ")" }, Messages(validator, shortYear, "enc"));
+            Assert.Equal(format, Messages(validator, shortYear, "enc"));
+            Assert.Equal(format, Messages(validator, letterWeek, "enc"));
+            Assert.Equal(format, Messages(new PublicationHNoteValidator(), longWeek, "publication"));
             Assert.Contains("'ENC' should not be empty.", Messages(validator, Sample(new EncHNoteModel()), "enc"));
         }
 
@@ -102,6 +109,16 @@ namespace HNote.Tests
             Assert.Equal(new[] { LongitudeMessage }, Messages(publications, halfEntered, "publication"));
             Assert.Equal(2, Messages(new PortInformationHNoteValidator(), port, "portInformation").Length);
             Assert.Empty(Messages(new PortInformationHNoteValidator(), Sample(port), "portInformation"));
+
+            // Letters where digits belong fail the position rules instead of throwing.
+            var letters = Sample(new PublicationHNoteModel { Affects = "NP100" });
+            letters.LatMinutes = port.LatMinutes = "x1";
+            letters.LongDegrees = port.LongDegrees = "00x";
+            var chart = Sample(new ChartHNoteModel { Affects = "X,123,Y" });
+            chart.LatDegrees = "5x";
+            Assert.Equal(new[] { LatitudeMessage, LongitudeMessage }, Messages(publications, letters, "publication"));
+            Assert.Equal(2, Messages(new PortInformationHNoteValidator(), port, "portInformation").Length);
+            Assert.Equal(new[] { LatitudeMessage }, Messages(new ChartHNoteValidator(), chart, "chart"));
         }
 
         [Fact]
@@ -133,7 +150,15 @@ namespace HNote.Tests
             Assert.Empty(Messages(validator, sighting, "marineInformation"));
             sighting.Reporting = "Select";
             sighting.SightingTimestamp = sighting.SightingTimestamp.Date;
-            Assert.Equal(new[] { "'Reporting' cannot be the default option.", "'Time' should not be empty." }, Messages(validator, sighting, "marineInformation"));
+            sighting.LatDegrees = "5x";
+            sighting.LongMinutes = "x4";
+            Assert.Equal(new[]
+            {
+                "'Reporting' cannot be the default option.",
+                "'Time' should not be empty.",
+                "'Latitude' all fields must have a value and follow the format 00 00 00.",
+                "'Longitude' all fields must have a value and follow the format 000 00 00."
+            }, Messages(validator, sighting, "marineInformation"));
         }
     }
 }
