@@ -70,7 +70,7 @@ namespace HNote.Data
 
             IFolder externalSpecificFolder = await externalFolder.GetFolderAsync(hnoteExternalLocation);
 
-            var newFile = await externalSpecificFolder.CreateFileAsync(string.Format(hnoteFile.Name), CreationCollisionOption.ReplaceExisting);
+            var newFile = await externalSpecificFolder.CreateFileAsync(hnoteFile.Name, CreationCollisionOption.ReplaceExisting);
 
             using (var oldStream = await hnoteFile.OpenAsync(FileAccess.Read))
             using (var newStream = await newFile.OpenAsync(FileAccess.ReadAndWrite))

@@ -93,6 +93,23 @@ namespace SQLite.Net
         }
 
         /// <summary>
+        /// Deletes the row of T's table with the given key.
+        /// </summary>
+        public int Delete<T>(object primaryKey)
+        {
+            TableMapping map = TableMapping.For(typeof(T));
+            return Execute("DELETE FROM " + TableMapping.Quote(map.TableName) + " WHERE " + TableMapping.Quote(map.Key.Name) + " = @p0", primaryKey);
+        }
+
+        /// <summary>
+        /// Reads the row with the given key, or null when there is none.
+        /// </summary>
+        public T Find<T>(object pk) where T : class
+        {
+            return (T)Find(typeof(T), pk);
+        }
+
+        /// <summary>
         /// Reads the row with the given key; throws InvalidOperationException when there is none.
         /// </summary>
         public T Get<T>(object pk) where T : class

@@ -118,6 +118,20 @@ namespace HNote.Tests
             Assert.Equal((1L, 1L, 2L, 1L), Rows());
         }
 
+        [Fact]
+        public async Task Delete_ByIdOrEntity_RemovesTheBaseRowToo_AndAnUnknownIdIsNoError()
+        {
+            ChartHNoteModel first = await InsertChart();
+            ChartHNoteModel second = await InsertChart();
+
+            charts.Delete(first.Id);
+            await charts.Delete(second);
+            charts.Delete(Guid.NewGuid());
+
+            Assert.Null(charts.StatusMessage);
+            Assert.Equal((0L, 0L), (Rows().Item1, Rows().Item2));
+        }
+
         private async Task<ChartHNoteModel> InsertChart()
         {
             var note = new ChartHNoteModel { Affects = "1234,5,Notice", Edition = "5", LatDegrees = "50", LongDegrees = "4" };

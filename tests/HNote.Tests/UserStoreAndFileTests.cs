@@ -1,8 +1,11 @@
 using System;
 using System.IO;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
+using Akavache;
 using HNote.Data;
 using HNote.Data.Repositories;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace HNote.Tests
@@ -14,7 +17,7 @@ namespace HNote.Tests
     public class UserStoreAndFileTests
     {
         /// <summary>
-        /// GetUserDetails never completes on an unexpected error, so each wait is bounded.
+        /// Each wait on GetUserDetails is bounded, so a read that never completes fails the test.
         /// </summary>
         static readonly TimeSpan Patience = TimeSpan.FromSeconds(20);
 
@@ -44,6 +47,10 @@ namespace HNote.Tests
             Assert.True(later.EulaAccepted);
             Assert.True(later.UserDetailsSaved);
             Assert.Equal("Ann Mariner", saved.Name);
+
+            // A profile that can't be read fails the read instead of leaving it waiting.
+            await BlobCache.LocalMachine.InsertObject("userdetails", "not a profile");
+            await Assert.ThrowsAsync<JsonSerializationException>(() => later.GetUserDetails().WaitAsync(Patience));
         }
 
         [Fact]

@@ -45,6 +45,7 @@ namespace HNote.Data.Repositories
         /// </summary>
         public async Task InsertHNoteStatusAsync(HNoteStatusModel hNoteStatusmodel)
         {
+            StatusMessage = null;
             await Task.Run(() =>
             {
                 try
@@ -78,6 +79,7 @@ namespace HNote.Data.Repositories
         /// </summary>
         public async Task UpdateHNoteStatusAsync(HNoteStatusModel hNoteStatusmodel)
         {
+            StatusMessage = null;
             await Task.Run(() =>
             {
                 try
@@ -108,6 +110,7 @@ namespace HNote.Data.Repositories
         /// </summary>
         public async Task DeleteHNoteStatusAsync(HNoteStatusModel hNoteStatusmodel)
         {
+            StatusMessage = null;
             await Task.Run(() =>
             {
                 try

@@ -122,11 +122,13 @@ namespace HNote.Data.Repositories
         /// </summary>
         public void Delete(Guid id, SQLiteConnection conn)
         {
+            StatusMessage = null;
             try
             {
-                var item = conn.Get<T>(id);
+                var item = conn.Find<T>(id);
                 if (item != null)
                     conn.Delete(item, true);
+                conn.Delete<HNoteModel>(id);
             }
             catch (SQLiteException ex)
             {
@@ -140,6 +142,7 @@ namespace HNote.Data.Repositories
 
         public async Task Insert(T entity)
         {
+            StatusMessage = null;
             await Task.Run(() =>
             {
                 try
@@ -197,6 +200,7 @@ namespace HNote.Data.Repositories
 
         public async Task Update(T entity)
         {
+            StatusMessage = null;
             await Task.Run(() =>
             {
                 try
@@ -234,6 +238,7 @@ namespace HNote.Data.Repositories
 
         public async Task Delete(T entity)
         {
+            StatusMessage = null;
             await Task.Run(() =>
             {
                 try
@@ -242,9 +247,10 @@ namespace HNote.Data.Repositories
                     {
                         conn.RunInTransaction(() =>
                         {
-                            // Cascades to children but leaves the status row, which was inserted
-                            // separately.
+                            // Cascades to children and removes the base row too, but leaves the
+                            // status row, which was inserted separately.
                             conn.Delete(entity, true);
+                            conn.Delete<HNoteModel>(entity.Id);
                         });
                     }
                 }

@@ -33,7 +33,7 @@ namespace HNote.Data.Repositories
 
         /// <summary>
         /// On first run the key is missing, so a default profile is created, stored and returned.
-        /// Errors other than a missing key leave the task incomplete.
+        /// Errors other than a missing key fail the task.
         /// </summary>
         public Task<Models.UserDetailsModel> GetUserDetails()
         {
@@ -56,7 +56,7 @@ namespace HNote.Data.Repositories
 
                 }
 
-            });
+            }).ContinueWith(task => userDetailsTcs.TrySetException(task.Exception.InnerExceptions), TaskContinuationOptions.OnlyOnFaulted);
 
             return userDetailsTcs.Task;
         }
