@@ -275,9 +275,15 @@ namespace HNote.Shared
             PopulateModel();
             this.dialog = this.userDialogs.Loading("Saving H-Note");
             this.dialog.Show();
-            await this.Save();
-            await Task.Delay(500);
-            this.dialog.Hide();
+            try
+            {
+                await this.Save();
+                await Task.Delay(500);
+            }
+            finally
+            {
+                this.dialog.Hide();
+            }
         }
 
         /// <summary>
@@ -387,28 +393,37 @@ namespace HNote.Shared
                 {
                     this.dialog = this.userDialogs.Loading("Submitting H-Note");
                     this.dialog.Show();
-                    // The note is saved before sending, so it stays as a draft if the e-mail
-                    // cannot be sent.
-                    await this.Save();
-                    bool success = await
-                        this.emailClient.SendEmailChartHnote(this.ChartModel);
-
-                    if (success)
+                    try
                     {
-                        // Status is marked Submitted only when the e-mail client reports success.
-                        var hnoteStatus = await checkStatusRepository.Get(ChartModel.HNoteId);
-                        hnoteStatus.HNoteStatus = Status.Submitted;
-                        await checkStatusRepository.UpdateHNoteStatusAsync(hnoteStatus);
+                        // The note is saved before sending, so it stays as a draft if the e-mail
+                        // cannot be sent.
+                        await this.Save();
+                        bool success = await
+                            this.emailClient.SendEmailChartHnote(this.ChartModel);
+
+                        if (success)
+                        {
+                            // Status is marked Submitted only when the e-mail client reports success.
+                            var hnoteStatus = await checkStatusRepository.Get(ChartModel.HNoteId);
+                            hnoteStatus.HNoteStatus = Status.Submitted;
+                            await checkStatusRepository.UpdateHNoteStatusAsync(hnoteStatus);
+                        }
+                        else
+                        {
+                            this.toast = userDialogs.Toast(new ToastConfig("No email service available") { Duration = TimeSpan.FromSeconds(4) });
+                        }
+
+                        this.dialog.Hide();
+
+                        // Navigates back after either outcome of the send.
+                        this.NavigationService.GoBack();
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        this.toast = userDialogs.Toast(new ToastConfig("No email service available") { Duration = TimeSpan.FromSeconds(4) });
+                        // A failed save or send keeps the page open with what was entered.
+                        this.dialog.Hide();
+                        this.toast = userDialogs.Toast(new ToastConfig("Failed to submit H-Note" + Environment.NewLine + ex.Message) { Duration = TimeSpan.FromSeconds(4) });
                     }
-
-                    this.dialog.Hide();
-
-                    // Navigates back after either outcome of the send.
-                    this.NavigationService.GoBack();
                 }
             }
 

@@ -219,8 +219,8 @@ namespace HNote.Shared
                 emailBody.Append(IncludeIfNotEmpty("Length", marineInformationHNoteModel.Length));
                 emailBody.Append(IncludeIfNotEmpty("Behaviour", marineInformationHNoteModel.Behaviour));
 
-                // add date of sighting to email
-                var dateOfSighting = marineInformationHNoteModel.SightingTimestamp.ToString("dd/MM/yyyy");
+                // add date of sighting to email in local time, as the time below
+                var dateOfSighting = marineInformationHNoteModel.SightingTimestamp.Add(marineInformationHNoteModel.UtcOffset).ToString("dd/MM/yyyy");
                 // add time of sighting to email in local time
                 TimeSpan utcOffset = marineInformationHNoteModel.UtcOffset;
                 // The offset is added to get the sighting time as the user would read it locally.
@@ -338,10 +338,10 @@ namespace HNote.Shared
             // Maps the NamedSource flag to the privacy line at the end of every report.
             if (hnoteModel.NamedSource)
             {
-                return "UserPrivacy: I am NOT willing to be named as source of this information.\n";                
+                return "UserPrivacy: I am willing to be named as source of this information.\n";                
             }
 
-            return "UserPrivacy: I am willing to be named as source of this information.\n";            
+            return "UserPrivacy: I am NOT willing to be named as source of this information.\n";            
         }
 
         /// <summary>

@@ -233,9 +233,15 @@ namespace HNote.Shared
             dialog = dialogs.Loading("Saving H-Note");
 
             dialog.Show();
-            await Save();
-            await Task.Delay(500);
-            dialog.Hide();
+            try
+            {
+                await Save();
+                await Task.Delay(500);
+            }
+            finally
+            {
+                dialog.Hide();
+            }
         }
 
         #endregion
@@ -349,33 +355,42 @@ namespace HNote.Shared
 
                     dialog.Show();
 
-                    // The report is saved before emailing, so it is kept even if sending fails.
-                    await Save();
-
-                    var result = await emailClient.SendEmailEncHnote(EncModel);
-
-                    if (result)
+                    try
                     {
-                        // The status is set to Submitted only when the email client reports success; on
-                        // failure the report stays saved with its status unchanged.
-                        var hNoteStatusModel = await checkStatusRepository.Get(EncModel.HNoteId);
+                        // The report is saved before emailing, so it is kept even if sending fails.
+                        await Save();
 
-                        hNoteStatusModel.HNoteStatus = Status.Submitted;
+                        var result = await emailClient.SendEmailEncHnote(EncModel);
 
-                        await checkStatusRepository.UpdateHNoteStatusAsync(hNoteStatusModel);
-                    }
-                    else
-                    {
-                        toast = dialogs.Toast(new ToastConfig("No email service available")
+                        if (result)
                         {
-                            Duration = TimeSpan.FromSeconds(4)
-                        });
+                            // The status is set to Submitted only when the email client reports success; on
+                            // failure the report stays saved with its status unchanged.
+                            var hNoteStatusModel = await checkStatusRepository.Get(EncModel.HNoteId);
+
+                            hNoteStatusModel.HNoteStatus = Status.Submitted;
+
+                            await checkStatusRepository.UpdateHNoteStatusAsync(hNoteStatusModel);
+                        }
+                        else
+                        {
+                            toast = dialogs.Toast(new ToastConfig("No email service available")
+                            {
+                                Duration = TimeSpan.FromSeconds(4)
+                            });
+                        }
+
+                        dialog.Hide();
+
+                        // The page closes after a confirmed submit whether or not the email went out.
+                        NavigationService.GoBack();
                     }
-
-                    dialog.Hide();
-
-                    // The page closes after a confirmed submit whether or not the email went out.
-                    NavigationService.GoBack();
+                    catch (Exception ex)
+                    {
+                        // A failed save or send keeps the page open with what was entered.
+                        dialog.Hide();
+                        toast = dialogs.Toast(new ToastConfig("Failed to submit H-Note" + Environment.NewLine + ex.Message) { Duration = TimeSpan.FromSeconds(4) });
+                    }
                 }
             }
 

@@ -49,11 +49,18 @@ namespace HNote.Shared
         /// </summary>
         private async void OnAcceptEula()
         {
-            var userDetails = await userRepository.GetUserDetails();
+            try
+            {
+                var userDetails = await userRepository.GetUserDetails();
 
-            await userRepository.AcceptEula();
+                await userRepository.AcceptEula();
 
-            NavigationService.NavigateTo("UserDetailsPage");
+                NavigationService.NavigateTo("UserDetailsPage");
+            }
+            catch (Exception)
+            {
+                // The licence stays unaccepted and the page open, so the user can accept again.
+            }
         }
     }
 }

@@ -284,6 +284,7 @@ namespace HNote.Shared
 				"0m - 100m",
 				"100m - 200m",
 				"200m - 500m",
+				"500m - 1000m",
 				">1000m"
 			};
 
@@ -348,11 +349,17 @@ namespace HNote.Shared
 			dialog = dialogs.Loading("Saving H-Note");
 			dialog.Show();
 
-			await Save();
+			try
+			{
+				await Save();
 
-			// Keeps the loading dialog on screen for at least half a second after a quick save.
-			await Task.Delay(500);
-			dialog.Hide();
+				// Keeps the loading dialog on screen for at least half a second after a quick save.
+				await Task.Delay(500);
+			}
+			finally
+			{
+				dialog.Hide();
+			}
 		}
 
 		private void PopulateModel()
@@ -461,25 +468,34 @@ namespace HNote.Shared
 				{
 					dialog = dialogs.Loading("Submitting H-Note");
 					dialog.Show();
-					// Saved before e-mailing, so the H-Note is kept on the device even when
-					// sending fails.
-					await Save();
+					try
+					{
+						// Saved before e-mailing, so the H-Note is kept on the device even when
+						// sending fails.
+						await Save();
 
-					var success = await emailClient.SendEmailMarineInformationHnote(MarineInformationModel);
-					if(success)
-					{
-						// The status is marked Submitted only after the e-mail call reports
-						// success; on failure the saved H-Note keeps its current status.
-						var status = await checkStatusRepository.Get(MarineInformationModel.HNoteId);
-						status.HNoteStatus = Status.Submitted;
-						await checkStatusRepository.UpdateHNoteStatusAsync(status);
+						var success = await emailClient.SendEmailMarineInformationHnote(MarineInformationModel);
+						if(success)
+						{
+							// The status is marked Submitted only after the e-mail call reports
+							// success; on failure the saved H-Note keeps its current status.
+							var status = await checkStatusRepository.Get(MarineInformationModel.HNoteId);
+							status.HNoteStatus = Status.Submitted;
+							await checkStatusRepository.UpdateHNoteStatusAsync(status);
+						}
+						else
+						{
+							toast = dialogs.Toast(new ToastConfig("No email service available") { Duration = TimeSpan.FromSeconds(4) });
+						}
+						dialog.Hide();
+						NavigationService.GoBack();
 					}
-					else
+					catch (Exception ex)
 					{
-						toast = dialogs.Toast(new ToastConfig("No email service available") { Duration = TimeSpan.FromSeconds(4) });
+						// A failed save or send keeps the page open with what was entered.
+						dialog.Hide();
+						toast = dialogs.Toast(new ToastConfig("Failed to submit H-Note" + Environment.NewLine + ex.Message) { Duration = TimeSpan.FromSeconds(4) });
 					}
-					dialog.Hide();
-					NavigationService.GoBack();
 				}
 			}
 

@@ -239,9 +239,15 @@ namespace HNote.Shared
             this.PopulateModel();
             this.dialog = this.dialogs.Loading("Saving H-Note");
             this.dialog.Show();
-            await this.Save();
-            await Task.Delay(500);
-            this.dialog.Hide();
+            try
+            {
+                await this.Save();
+                await Task.Delay(500);
+            }
+            finally
+            {
+                this.dialog.Hide();
+            }
         }
 
         /// <summary>
@@ -319,21 +325,30 @@ namespace HNote.Shared
                 {
                     this.dialog = dialogs.Loading("Submitting H-Note");
                     this.dialog.Show();
-                    await this.Save();
-                    bool emailSent = await emailClient.SendEmailPortInformationHnote(PortInformationModel);
-                    if (emailSent)
+                    try
                     {
-                        HNoteStatusModel model = await this.checkStatusRepository.Get(PortInformationModel.HNoteId);
-                        model.HNoteStatus = Status.Submitted;
-                        await this.checkStatusRepository.UpdateHNoteStatusAsync(model);
-                    }
-                    else
-                    {
-                        this.toast = this.dialogs.Toast(new ToastConfig("No email service available") { Duration = TimeSpan.FromSeconds(4) });
-                    }
+                        await this.Save();
+                        bool emailSent = await emailClient.SendEmailPortInformationHnote(PortInformationModel);
+                        if (emailSent)
+                        {
+                            HNoteStatusModel model = await this.checkStatusRepository.Get(PortInformationModel.HNoteId);
+                            model.HNoteStatus = Status.Submitted;
+                            await this.checkStatusRepository.UpdateHNoteStatusAsync(model);
+                        }
+                        else
+                        {
+                            this.toast = this.dialogs.Toast(new ToastConfig("No email service available") { Duration = TimeSpan.FromSeconds(4) });
+                        }
 
-                    this.dialog.Hide();
-                    NavigationService.GoBack();
+                        this.dialog.Hide();
+                        NavigationService.GoBack();
+                    }
+                    catch (Exception ex)
+                    {
+                        // A failed save or send keeps the page open with what was entered.
+                        this.dialog.Hide();
+                        this.toast = this.dialogs.Toast(new ToastConfig("Failed to submit H-Note" + Environment.NewLine + ex.Message) { Duration = TimeSpan.FromSeconds(4) });
+                    }
                 }
             }
 

@@ -252,11 +252,17 @@ namespace HNote.Shared
             this.PopulateModel();
             this.dialog = this.dialogs.Loading("Saving H-Note");
             this.dialog.Show();
-            await this.Save();
-            // Keeps the loading dialog up for at least half a second after saving so it does not
-            // just flash.
-            await Task.Delay(500);
-            this.dialog.Hide();
+            try
+            {
+                await this.Save();
+                // Keeps the loading dialog up for at least half a second after saving so it does not
+                // just flash.
+                await Task.Delay(500);
+            }
+            finally
+            {
+                this.dialog.Hide();
+            }
         }
 
         private void PopulateModel()
@@ -345,29 +351,38 @@ namespace HNote.Shared
                 {
                     this.dialog = dialogs.Loading("Submitting H-Note");
                     this.dialog.Show();
-                    await this.Save();
-                    // The note is already saved here whether or not the email goes out; only the
-                    // status change depends on the result.
-                    bool emailSent = await emailClient.SendEmailPublicationHnote(PublicationModel);
-                    if (emailSent)
+                    try
                     {
-                        // The status record is looked up by HNoteId, not by the Id assigned in
-                        // Save.
-                        HNoteStatusModel model = await this.checkStatusRepository.Get(PublicationModel.HNoteId);
-                        model.HNoteStatus = Status.Submitted;
-                        await this.checkStatusRepository.UpdateHNoteStatusAsync(model);
-                    }
-                    else
-                    {
-                        this.toast =
-                            this.dialogs.Toast(
-                                new ToastConfig("No email service available") { Duration = System.TimeSpan.FromSeconds(4) });
-                    }
+                        await this.Save();
+                        // The note is already saved here whether or not the email goes out; only the
+                        // status change depends on the result.
+                        bool emailSent = await emailClient.SendEmailPublicationHnote(PublicationModel);
+                        if (emailSent)
+                        {
+                            // The status record is looked up by HNoteId, not by the Id assigned in
+                            // Save.
+                            HNoteStatusModel model = await this.checkStatusRepository.Get(PublicationModel.HNoteId);
+                            model.HNoteStatus = Status.Submitted;
+                            await this.checkStatusRepository.UpdateHNoteStatusAsync(model);
+                        }
+                        else
+                        {
+                            this.toast =
+                                this.dialogs.Toast(
+                                    new ToastConfig("No email service available") { Duration = System.TimeSpan.FromSeconds(4) });
+                        }
 
-                    this.dialog.Hide();
-                    // Navigates back even when no email service was found; the note stays saved
-                    // with its status unchanged.
-                    NavigationService.GoBack();
+                        this.dialog.Hide();
+                        // Navigates back even when no email service was found; the note stays saved
+                        // with its status unchanged.
+                        NavigationService.GoBack();
+                    }
+                    catch (System.Exception ex)
+                    {
+                        // A failed save or send keeps the page open with what was entered.
+                        this.dialog.Hide();
+                        this.toast = this.dialogs.Toast(new ToastConfig("Failed to submit H-Note" + System.Environment.NewLine + ex.Message) { Duration = System.TimeSpan.FromSeconds(4) });
+                    }
                 }
             }
 

@@ -193,7 +193,14 @@ namespace HNote.Shared
                 return this.saveUserDetailsCommand ?? (this.saveUserDetailsCommand = new RelayCommand(
                     async () =>
                     {
-                        await this.OnSaveUserDetails();
+                        try
+                        {
+                            await this.OnSaveUserDetails();
+                        }
+                        catch (System.Exception)
+                        {
+                            // The details stay unsaved and the page open, so the user can save again.
+                        }
                     },
                     () => true));
             }

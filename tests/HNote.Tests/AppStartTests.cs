@@ -1,5 +1,9 @@
 using System.Linq;
+using System.Reactive.Linq;
+using System.Threading;
+using Akavache;
 using GalaSoft.MvvmLight.Command;
+using HNote.Data.Models;
 using HNote.Shared;
 using Xunit;
 
@@ -17,6 +21,16 @@ namespace HNote.Tests
             using (var app = AppHarness.Launch())
             {
                 app.WaitForPage("EulaPage");
+                var details = app.Locator.UserDetails;
+
+                // A profile that can't be read leaves the licence unaccepted and the details
+                // unsaved, with their pages open to try again.
+                BlobCache.LocalMachine.InsertObject("userdetails", "not a profile").Wait();
+                app.Locator.Eula.AcceptEulaCommand.Execute(null);
+                details.SaveUserDetailsCommand.Execute(null);
+                Thread.Sleep(1000);
+                Assert.Equal("EulaPage", app.CurrentPageKey);
+                BlobCache.LocalMachine.InsertObject("userdetails", new UserDetailsModel()).Wait();
 
                 app.Locator.Eula.AcceptEulaCommand.Execute(null);
 

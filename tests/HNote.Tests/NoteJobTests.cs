@@ -33,6 +33,17 @@ namespace HNote.Tests
             location.LongDecimal = "7000";
         }
 
+        private static void FillSighting(MarineInformationViewModel marine)
+        {
+            marine.Reporting = "Turtles";
+            marine.Species = "Leatherback";
+            marine.ConfidenceIndicator = "Certain";
+            marine.Length = "16";
+            marine.SightingTimestamp = new DateTime(1992, 4, 6, 1, 34, 0);
+            FillPosition(marine.ObjectLocationViewModel);
+            marine.SupportingViewModel.Observation = "Erratic swimming";
+        }
+
         private static bool Submitted(AppHarness app, int count)
         {
             app.Locator.CheckStatus.GetSubmittedStatus().Wait();
@@ -107,6 +118,58 @@ namespace HNote.Tests
                 FillNmWeekAndObservation(publication.NmViewModel, publication.SupportingViewModel);
                 string message = SubmitByEmail(app, publication.SubmitCommand, "NP100");
                 Assert.Contains("Publication Affected: NP100\nPage Affected: 12\n", message);
+            }
+        }
+
+        [Fact]
+        public void ASubmitThatFailsToastsTheErrorAndKeepsThePageOpen()
+        {
+            using (var app = AppHarness.Launch(registered: true))
+            {
+                var locator = app.Locator;
+                locator.Chart.CreateModel();
+                locator.Chart.Number = "123";
+                FillNmWeekAndObservation(locator.Chart.NmViewModel, locator.Chart.SupportingViewModel);
+                locator.Enc.CreateModel();
+                locator.Enc.EncAffected = "GB123456";
+                FillNmWeekAndObservation(locator.Enc.NmViewModel, locator.Enc.SupportingViewModel);
+                locator.Publication.CreateModel();
+                locator.Publication.PublicationAffected = "NP100";
+                FillNmWeekAndObservation(locator.Publication.NmViewModel, locator.Publication.SupportingViewModel);
+                locator.PortInformation.CreateModel();
+                locator.PortInformation.PortName = "Bristol";
+                locator.PortInformation.Country = "UK";
+                FillPosition(locator.PortInformation.ObjectLocationViewModel);
+                locator.PortInformation.SupportingViewModel.Observation = "Dredged to 10m";
+                locator.MarineInformation.CreateModel();
+                FillSighting(locator.MarineInformation);
+                var pages = new (RelayCommand Submit, PhotoLocationModel Photos, Func<Task<bool>> ShouldSaveBeforeCancel)[]
+                {
+                    (locator.Chart.SubmitCommand, locator.Chart.PhotoModel, locator.Chart.ShouldSaveBeforeCancel),
+                    (locator.Enc.SubmitCommand, locator.Enc.PhotoModel, locator.Enc.ShouldSaveBeforeCancel),
+                    (locator.Publication.SubmitCommand, locator.Publication.PhotoModel, locator.Publication.ShouldSaveBeforeCancel),
+                    (locator.PortInformation.SubmitCommand, locator.PortInformation.PhotoModel, locator.PortInformation.ShouldSaveBeforeCancel),
+                    (locator.MarineInformation.SubmitCommand, locator.MarineInformation.PhotoModel, locator.MarineInformation.ShouldSaveBeforeCancel)
+                };
+
+                foreach (var page in pages)
+                {
+                    // A picked photo whose file has gone fails the save.
+                    page.Photos.PhotoFileLocations.Add(Path.Combine(app.Folder, "gone.jpg"));
+                    int asked = app.Screen.Split("Would you like to save the H-Note?").Length;
+                    app.Answer("y");
+                    page.Submit.Execute(null);
+
+                    // Once the submit has ended, leaving the page asks to save again.
+                    AppHarness.Eventually(() =>
+                    {
+                        page.ShouldSaveBeforeCancel().Wait();
+                        return app.Screen.Split("Would you like to save the H-Note?").Length > asked;
+                    });
+                }
+
+                Assert.Equal(6, app.Screen.Split("Failed to submit H-Note\nFile does not exist: ").Length);
+                Assert.Equal("SpringBoardPage", app.CurrentPageKey);
             }
         }
 
@@ -207,17 +270,16 @@ namespace HNote.Tests
             {
                 var marine = app.Locator.MarineInformation;
                 marine.CreateModel();
-                marine.Reporting = "Turtles";
-                marine.Species = "Leatherback";
-                marine.ConfidenceIndicator = "Certain";
-                marine.Length = "16";
-                marine.SightingTimestamp = new DateTime(1992, 4, 6, 12, 34, 0);
+                FillSighting(marine);
                 marine.UtcOffset = new TimeSpan(-3, -30, 0);
-                FillPosition(marine.ObjectLocationViewModel);
-                marine.SupportingViewModel.Observation = "Erratic swimming";
+                marine.RangeFromVessel = "500m - 1000m";
+                marine.SupportingViewModel.NamedSource = true;
 
                 string message = SubmitByEmail(app, marine.SubmitCommand, "Leatherback");
-                Assert.Contains("Time sighted: 06/04/1992, 09:04 UTC -3:30\n", message);
+                Assert.Contains("500m - 1000m", marine.RangeOptions);
+                Assert.Contains("Time sighted: 05/04/1992, 22:04 UTC -3:30\n", message);
+                Assert.Contains("Range: 500m - 1000m\n", message);
+                Assert.Contains("UserPrivacy: I am willing to be named as source of this information.\n", message);
             }
         }
     }

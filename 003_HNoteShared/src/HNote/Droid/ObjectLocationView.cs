@@ -42,6 +42,7 @@ namespace HNote.Droid
                 item.Detach();
             }
             bindings.Clear();
+            ObjectLocationViewModel.PropertyChanged -= OnPropertyChanged;
             ObjectLocationViewModel.OnDestroy();
             base.OnDestroy();
         }
@@ -52,6 +53,12 @@ namespace HNote.Droid
             // The layout is inflated without attaching it to the container, since the fragment
             // manager adds the returned view itself.
             view = inflater.Inflate(Resource.Layout.ObjectLocationDescriptionFragment, container, false);
+            // A view made again, after the back stack, gets its own controls: none cached from the
+            // view before is kept.
+            latDegreeEditText = latMinuteEditText = latDecimalEditText = null;
+            longDegreeEditText = longMinuteEditText = longDecimalEditText = null;
+            latSpinner = longSpinner = null;
+            phoneLocationButton = null;
             return view;
         }
 
@@ -75,7 +82,9 @@ namespace HNote.Droid
             LongSpinner.ItemSelected += OnLongItemSelected;
 
             // This subscription lets the spinners follow SelectedLat and SelectedLong when the
-            // view model changes them, for example after the phone location is applied.
+            // view model changes them, for example after the phone location is applied. A view made
+            // again replaces the handler rather than adding a second one.
+            ObjectLocationViewModel.PropertyChanged -= OnPropertyChanged;
             ObjectLocationViewModel.PropertyChanged += OnPropertyChanged;
             PhoneLocationButton.SetCommand("Click", ObjectLocationViewModel.UsePhoneLocationCommand);
             PhoneLocationButton.Click += (sender, e) => { };
@@ -133,8 +142,8 @@ namespace HNote.Droid
         }
 
         /// <summary>
-        /// Each control is looked up once and cached. The view field is only set in OnCreateView,
-        /// so these properties must not be read before then.
+        /// Each control is looked up once for each view and cached. The view field is only set in
+        /// OnCreateView, so these properties must not be read before then.
         /// </summary>
         public EditText LatDegreeEditText => latDegreeEditText ?? (latDegreeEditText = view.FindViewById<EditText>(Resource.Id.ObjectLocationDescriptionLatDegreesEditText));
         public EditText LatMinuteEditText => latMinuteEditText ?? (latMinuteEditText = view.FindViewById<EditText>(Resource.Id.ObjectLocationDescriptionLatMinutesEditText));
