@@ -219,12 +219,11 @@ namespace HNote.Shared
                 emailBody.Append(IncludeIfNotEmpty("Length", marineInformationHNoteModel.Length));
                 emailBody.Append(IncludeIfNotEmpty("Behaviour", marineInformationHNoteModel.Behaviour));
 
-                // add date of sighting to email in local time, as the time below
-                var dateOfSighting = marineInformationHNoteModel.SightingTimestamp.Add(marineInformationHNoteModel.UtcOffset).ToString("dd/MM/yyyy");
-                // add time of sighting to email in local time
+                // add date and time of sighting to email in local time
                 TimeSpan utcOffset = marineInformationHNoteModel.UtcOffset;
                 // The offset is added to get the sighting time as the user would read it locally.
                 DateTime localDateTime = marineInformationHNoteModel.SightingTimestamp.Add(utcOffset);
+                var dateOfSighting = localDateTime.ToString("dd/MM/yyyy");
                 // For an offset of +1h this gives "+1:00"; a zero hour part prints as "0" because
                 // of the third format section.
                 var formattedOffset = string.Format("{0}:{1}", utcOffset.Hours.ToString("+#;-#;0"), Math.Abs(utcOffset.Minutes).ToString("D2"));
