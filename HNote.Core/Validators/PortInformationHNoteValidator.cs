@@ -17,14 +17,14 @@ namespace HNote.Core.Validators
                 currentNmWeekNumber = WeekNumber.GetBELRITIAWeekFromDate(DateTime.Now);
 
                 //validation
-                RuleFor(encHNote => encHNote.Affects).NotEmpty().WithMessage("'Port Name' should not be empty.");
+                RuleFor(portInformationHNote => portInformationHNote.Affects).NotEmpty().WithMessage("'Port Name' should not be empty.");
 
-                RuleFor(encHNote => encHNote.Country).NotEmpty();
+                RuleFor(portInformationHNote => portInformationHNote.Country).NotEmpty();
                 // Unlike the publication note, position is required here: there is no all-empty
                 // pass.
-                RuleFor(encHNote => encHNote).Must(LatitudeValidation).WithMessage("'Latitude' all fields must have a value and follow the format 00 00 00.");
-                RuleFor(encHNote => encHNote).Must(LongitudeValidation).WithMessage("'Longitude' all fields must have a value and follow the format 000 00 00.");
-                RuleFor(encHNote => encHNote.Observation).NotEmpty();
+                RuleFor(portInformationHNote => portInformationHNote).Must(LatitudeValidation).WithMessage("'Latitude' all fields must have a value and follow the format 00 00 00.");
+                RuleFor(portInformationHNote => portInformationHNote).Must(LongitudeValidation).WithMessage("'Longitude' all fields must have a value and follow the format 000 00 00.");
+                RuleFor(portInformationHNote => portInformationHNote.Observation).NotEmpty();
             });
         }
 

@@ -29,10 +29,10 @@ namespace HNote.Core.Validators
                 // NmWeekValidationFuture passes anything NmWeekValidation already rejects.
                 RuleFor(publicationHNote => publicationHNote).Must(NmWeekValidationFuture).WithMessage("'NM Week and NM Year' cannot be in the future, current week is: " + currentNmWeekNumber.Week + " " + currentNmWeekNumber.Year);
 
-                RuleFor(chartHNote => chartHNote).Must(LatitudeValidation).WithMessage("'Latitude' can be blank or all fields must have a value and follow the format 00 00 00.");
-                RuleFor(chartHNote => chartHNote).Must(LongitudeValidation).WithMessage("'Longitude' can be blank or all fields must have a value and follow the format 000 00 00.");
+                RuleFor(publicationHNote => publicationHNote).Must(LatitudeValidation).WithMessage("'Latitude' can be blank or all fields must have a value and follow the format 00 00 00.");
+                RuleFor(publicationHNote => publicationHNote).Must(LongitudeValidation).WithMessage("'Longitude' can be blank or all fields must have a value and follow the format 000 00 00.");
 
-                RuleFor(chartHNote => chartHNote.Observation).NotEmpty();
+                RuleFor(publicationHNote => publicationHNote.Observation).NotEmpty();
             });
         }
 
