@@ -60,7 +60,6 @@ namespace HNote.Data.Repositories
                             hNoteStatusmodel.HNoteId = hNoteStatusmodel.HNote.Id;
                             conn.Insert(hNoteStatusmodel.HNote);
                             conn.Insert(hNoteStatusmodel);
-                            hNoteStatusmodel.HNote = hNoteStatusmodel.HNote;
                             // Writes the relationships, which cascade to the note's photos.
                             conn.UpdateWithChildren(hNoteStatusmodel);
                         });

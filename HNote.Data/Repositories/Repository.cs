@@ -35,8 +35,7 @@ namespace HNote.Data.Repositories
 
             // The table for T must exist before any query runs, so the constructor blocks until it
             // has been created.
-            Task tp = asyncConnection.CreateTableAsync<T>();
-            tp.Wait();
+            asyncConnection.CreateTableAsync<T>().Wait();
         }
 
       

@@ -18,7 +18,7 @@ namespace HNote.Data.Repositories
     {
         const string UserDetailsKey = "userdetails";
 
-        HNote.Data.Models.UserDetailsModel userDetailsModel;
+        UserDetailsModel userDetailsModel;
 
         public UserRepository()
         {
@@ -26,7 +26,7 @@ namespace HNote.Data.Repositories
             BlobCache.ApplicationName = "H-Note";
         }
 
-        public async Task StoreUserDetails(Models.UserDetailsModel userDetailsModel)
+        public async Task StoreUserDetails(UserDetailsModel userDetailsModel)
         {
             await BlobCache.LocalMachine.InsertObject(UserDetailsKey, userDetailsModel);
         }
@@ -35,14 +35,14 @@ namespace HNote.Data.Repositories
         /// On first run the key is missing, so a default profile is created, stored and returned.
         /// Errors other than a missing key fail the task.
         /// </summary>
-        public Task<Models.UserDetailsModel> GetUserDetails()
+        public Task<UserDetailsModel> GetUserDetails()
         {
             var userDetailsTcs = new TaskCompletionSource<UserDetailsModel>();
             Task.Run(async () =>
             {
                 try
                 {
-                    userDetailsModel = await BlobCache.LocalMachine.GetObject<Models.UserDetailsModel>(UserDetailsKey);
+                    userDetailsModel = await BlobCache.LocalMachine.GetObject<UserDetailsModel>(UserDetailsKey);
 
                     userDetailsTcs.TrySetResult(userDetailsModel);
 
@@ -65,24 +65,22 @@ namespace HNote.Data.Repositories
         /// Depends on GetUserDetails having loaded the profile first; otherwise the model is null
         /// and the setter throws.
         /// </summary>
-        public async Task<Models.UserDetailsModel> AcceptEula()
+        public async Task<UserDetailsModel> AcceptEula()
         {
             EulaAccepted = true;
             await StoreUserDetails(userDetailsModel);
-            var rtn = await GetUserDetails();
-            return rtn;
+            return await GetUserDetails();
         }
 
         /// <summary>
         /// Has the same precondition as AcceptEula. It saves the flag and then reloads the profile
         /// from the cache.
         /// </summary>
-        public async Task<Models.UserDetailsModel> SaveUserDetails()
+        public async Task<UserDetailsModel> SaveUserDetails()
         {
             UserDetailsSaved = true;
             await StoreUserDetails(userDetailsModel);
-            var rtn = await GetUserDetails();
-            return rtn;
+            return await GetUserDetails();
         }
 
         public bool EulaAccepted
