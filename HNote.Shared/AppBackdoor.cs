@@ -15,7 +15,7 @@ namespace HNote.Shared
         IChartRepository chartHNoteRepository;
         IEncRepository encHNoteRepository;
         IPublicationRepository publicationHNoteRepository;
-        IPortInformationRepository portInformationhNoteRepository;
+        IPortInformationRepository portInformationHNoteRepository;
         IMarineInformationRepository marineInformationHNoteRepository;
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace HNote.Shared
             chartHNoteRepository = SimpleIoc.Default.GetInstance<IChartRepository>();
             encHNoteRepository = SimpleIoc.Default.GetInstance<IEncRepository>();
             publicationHNoteRepository = SimpleIoc.Default.GetInstance<IPublicationRepository>();
-            portInformationhNoteRepository = SimpleIoc.Default.GetInstance<IPortInformationRepository>();
+            portInformationHNoteRepository = SimpleIoc.Default.GetInstance<IPortInformationRepository>();
             marineInformationHNoteRepository = SimpleIoc.Default.GetInstance<IMarineInformationRepository>();
         }
 
@@ -125,7 +125,7 @@ namespace HNote.Shared
                 Observation = "This is my observation",
                 NamedSource = true                
             };
-            await portInformationhNoteRepository.Insert(portInformationHNote);
+            await portInformationHNoteRepository.Insert(portInformationHNote);
         }
 
         /// <summary>

@@ -36,11 +36,11 @@ namespace HNote.Shared
                            if (!editHNoteCommand.CanExecute(hNoteStatusModel))
                                return;
 
-                           var editCommand = string.Empty;
+                           var editPageKey = string.Empty;
                            // Notes whose type has no entry in editPageLookup are ignored without a
                            // message.
-                           if (editPageLookup.TryGetValue(hNoteStatusModel.HNote.HNoteType, out editCommand))
-                               NavigationService.NavigateTo(editCommand, new HNoteNavigationParameter { Id = hNoteStatusModel.HNoteId });
+                           if (editPageLookup.TryGetValue(hNoteStatusModel.HNote.HNoteType, out editPageKey))
+                               NavigationService.NavigateTo(editPageKey, new HNoteNavigationParameter { Id = hNoteStatusModel.HNoteId });
                        },
                         hNoteStatus => hNoteStatus != null));
             }

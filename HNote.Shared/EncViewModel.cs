@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using FluentValidation;
-using FluentValidation.Internal;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Views;
@@ -200,9 +199,7 @@ namespace HNote.Shared
         /// </summary>
         public async void EditModel(Guid id)
         {
-            EncHNoteModel encHNoteModel = await encRepository.Get(id);
-
-            EncModel = encHNoteModel;
+            EncModel = await encRepository.Get(id);
 
             IsEditMode = true;
         }
@@ -404,10 +401,10 @@ namespace HNote.Shared
             NavigationService.NavigateTo("PhotosPage", PhotoModel);
         }
 
-        private bool Validate(EncHNoteModel chartHNoteModel)
+        private bool Validate(EncHNoteModel encHNoteModel)
         {
             // Validates using only the "enc" rule set of the validator.
-            var validationResult = encHNoteValidator.Validate(chartHNoteModel, (IValidatorSelector)null, "enc");
+            var validationResult = encHNoteValidator.Validate(encHNoteModel, ruleSet: "enc");
 
             if (!validationResult.IsValid)
             {

@@ -51,7 +51,7 @@ namespace HNote.Shared
         {
             try
             {
-                var userDetails = await userRepository.GetUserDetails();
+                await userRepository.GetUserDetails();
 
                 await userRepository.AcceptEula();
 

@@ -510,9 +510,8 @@ namespace HNote.Shared
 
 		private bool Validate(MarineInformationHNoteModel marineInformationHNoteModel)
 		{
-			ValidationResult results = null;
 			// Runs only the "marineInformation" rule set of the validator.
-			results = marineInformationValidator.Validate(marineInformationHNoteModel, ruleSet: "marineInformation");
+			ValidationResult results = marineInformationValidator.Validate(marineInformationHNoteModel, ruleSet: "marineInformation");
 
 			if(!results.IsValid)
 			{

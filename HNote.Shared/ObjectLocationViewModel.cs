@@ -32,11 +32,9 @@ namespace HNote.Shared
 
             // The hemisphere pickers bind to these lists; their letters must match the strings
             // written by FindPhoneLocation.
-            var lats = new List<string> { "N", "S" };
-            this.Lats = lats;
+            this.Lats = new List<string> { "N", "S" };
 
-            var longs = new List<string> { "W", "E" };
-            this.Longs = longs;
+            this.Longs = new List<string> { "W", "E" };
         }
 
         public List<string> Lats

@@ -102,7 +102,7 @@ namespace HNote.Shared
                 this.FileSizePercentage = result > 100 ? 100 : result;
                 // Turns the 0 to 100 value into a 0 to 1 fraction rounded to two places, so 50
                 // becomes 0.5.
-                this.IOSFileSizePercentage = (float)Math.Round(this.FileSizePercentage / Convert.ToDouble(100), 2);
+                this.IOSFileSizePercentage = (float)Math.Round(this.FileSizePercentage / 100.0, 2);
                 // The "F" format gives two decimals, so 4194304 bytes reads "Using: 4.00MB out of
                 // 8MB".
                 this.MegUsedText = $"Using: {(value / 1024f / 1024f).ToString("F")}MB out of 8MB";
@@ -254,12 +254,7 @@ namespace HNote.Shared
                     return;
                 }
 
-                var detailEntry = new PhotoDetailEntry(string.Empty);
-                // The path comes from a blank entry's ImageViewLocation if that has a value, else
-                // from the picked file.
-                var currentLocation = detailEntry.ImageViewLocation == string.Empty
-                                      ? mediaFile.Path
-                                      : detailEntry.ImageViewLocation;
+                var currentLocation = mediaFile.Path;
 
                 // Only the path is kept, so the media file is disposed before the entry is added.
                 mediaFile.Dispose();
@@ -289,10 +284,7 @@ namespace HNote.Shared
                 {
                     return;
                 }
-                var detailEntry = new PhotoDetailEntry(string.Empty);
-                var currentLocation = detailEntry.ImageViewLocation == string.Empty 
-                                      ? mediaFile.Path 
-                                      : detailEntry.ImageViewLocation;
+                var currentLocation = mediaFile.Path;
                            
                 mediaFile.Dispose();
                 this.ChosenPhotos.Add(new PhotoDetailEntry(currentLocation));

@@ -320,8 +320,8 @@ namespace HNote.Shared
             PopulateModel();
             if (Validate(PortInformationModel))
             {
-                bool controlConfirmed = await this.dialogs.ConfirmAsync("Do you want to submit the H-Note now?", null, "Yes", "No");
-                if (controlConfirmed)
+                bool submitConfirmed = await this.dialogs.ConfirmAsync("Do you want to submit the H-Note now?", null, "Yes", "No");
+                if (submitConfirmed)
                 {
                     this.dialog = dialogs.Loading("Submitting H-Note");
                     this.dialog.Show();

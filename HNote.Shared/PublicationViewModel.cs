@@ -346,8 +346,8 @@ namespace HNote.Shared
             PopulateModel();
             if (Validate(PublicationModel))
             {
-                bool controlConfirmed = await this.dialogs.ConfirmAsync("Do you want to submit the H-Note now?", null, "Yes", "No");
-                if (controlConfirmed)
+                bool submitConfirmed = await this.dialogs.ConfirmAsync("Do you want to submit the H-Note now?", null, "Yes", "No");
+                if (submitConfirmed)
                 {
                     this.dialog = dialogs.Loading("Submitting H-Note");
                     this.dialog.Show();
@@ -396,10 +396,8 @@ namespace HNote.Shared
 
         private bool Validate(PublicationHNoteModel publicationHNoteModel)
         {
-            FluentValidation.Results.ValidationResult validationResult = null;
-
             // Runs only the "publication" rule set of the validator.
-            validationResult = this.publicationHNoteValidator.Validate(publicationHNoteModel, ruleSet: "publication");
+            FluentValidation.Results.ValidationResult validationResult = this.publicationHNoteValidator.Validate(publicationHNoteModel, ruleSet: "publication");
             if (!validationResult.IsValid)
             {
                 StringBuilder stringBuilder = new StringBuilder();

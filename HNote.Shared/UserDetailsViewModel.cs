@@ -262,7 +262,7 @@ namespace HNote.Shared
         {
             // Read before saving, because saving is expected to change this flag and the branch
             // below needs the value from before.
-            var showMainMenu = this.userRepository.UserDetailsSaved;
+            var userDetailsSavedBefore = this.userRepository.UserDetailsSaved;
             // The repository's own model instance is filled in, and SaveUserDetails takes no
             // argument and persists it.
             var userDetailsModel = await this.userRepository.GetUserDetails();
@@ -281,7 +281,7 @@ namespace HNote.Shared
             {
                 await this.userRepository.SaveUserDetails();
 
-                if (!showMainMenu)
+                if (!userDetailsSavedBefore)
                 {
                     NavigationService.NavigateTo("SpringBoardPage");
                 }
